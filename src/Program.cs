@@ -1,0 +1,40 @@
+using System;
+using System.Windows.Forms;
+using System.IO;
+
+
+static class Program
+{
+    // 実行ファイルのpath
+    public static string folder = "";
+    /// <summary>
+    /// GetCommandLineArgs puts the executable path first, so user arguments start at index 1.
+    /// </summary>
+    public static string[] cmds;
+    [STAThread]
+    public static void Main(string[] args)
+    {
+        // 実行ファイルのpath
+        string exe = Application.ExecutablePath;
+        folder = Path.GetDirectoryName(exe);
+        cmds = Environment.GetCommandLineArgs();
+
+        Application.EnableVisualStyles();
+        Application.SetCompatibleTextRenderingDefault(false);
+        // Run returns only after the main form closes, and only then does ending run.
+        Application.Run(new MyForm());
+        ending();
+    }
+
+
+    static void ending()
+    {
+        // Stops any looping sound first, so the closing sound is not cut off or mixed with it.
+        Scr.StopSound();
+
+        // Relies on a "wav" folder next to the executable.
+        string fname = Path.Combine(folder, "wav", "s40.wav");
+        // 終了音鳴らす
+        Scr.PlaySound2(fname);
+    }
+}
