@@ -74,12 +74,11 @@ class Area2 : Form
 	// key click
 	private void FormClick(object sender, KeyEventArgs e)
 	{
-		SoundPlayer scr = new SoundPlayer();
 
 		// 前画面に戻る 
 		if (e.KeyCode == Keys.Escape)
 		{
-			scr.PlaySound0(Program.folder + "\\wav\\se_30105.wav");
+			Scr.PlaySound0(Program.folder + "\\wav\\se_30105.wav");
 			back();
 		}
 		// パラメータをクリップボードへコピー

@@ -61,7 +61,7 @@ class Body
 		{
   			txt = Kaiseki.GetReplace(txt,ini["body","bodySearch"],ini["body","bodyReplace"]);
 		}
-		SetFile.uSave(Program.folder + @"\" + "contents.html",txt);
+		SetFile.utfSave(Program.folder + @"\" + "contents.html",txt);
    		body99();
 	}
 		
@@ -81,7 +81,7 @@ class Body
 		{
   			txt = Kaiseki.GetReplace(txt,ini["body","bodySearch"],ini["body","bodyReplace"]);
 		}
-		SetFile.uSave(Program.folder + @"\" + "contents.html",txt);
+		SetFile.utfSave(Program.folder + @"\" + "contents.html",txt);
    		body99();
 	}
 		
@@ -108,7 +108,7 @@ class Body
 		{
   			txt = Kaiseki.GetReplace(txt,ini["body","bodySearch"],ini["body","bodyReplace"]);
 		}
-		SetFile.uSave(Program.folder + @"\" + "contents.html",txt);
+		SetFile.utfSave(Program.folder + @"\" + "contents.html",txt);
    		body99();
 	}
 		
@@ -132,7 +132,7 @@ class Body
   		txt = txt.Replace(@"\n","\n");
   		txt = Kaiseki.Delete(txt,"<.*?>");
   		txt = Regex.Replace(txt,@"^[　 \t]*[\r\n]+", string.Empty,System.Text.RegularExpressions.RegexOptions.Multiline);
-		SetFile.uSave(Program.folder + @"\" + "contents.txt",txt);
+		SetFile.utfSave(Program.folder + @"\" + "contents.txt",txt);
    		Execute.process(Program.folder + @"\" + "contents.txt","",1,1);
 	}
 

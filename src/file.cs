@@ -341,7 +341,9 @@ class Kaiseki
                         break;
                     }
                 }
-                strb.AppendLine(strb2.ToString());
+                // Blocks are split on "\r\n" below, so that break is written here (AppendLine writes
+                // "\n" under Mono on Linux).
+                strb.Append(strb2.ToString() + "\r\n");
             }
         }
         // TrimEnd removes the final newline so Split does not add an empty last entry. With no

@@ -99,7 +99,7 @@ class Result2 : Form
 	void addListview()
 	{
 		ll.Focus();
-		scr.PlaySound0 (Program.folder + @"\wav\s02.wav");
+		Scr.PlaySound0 (Program.folder + @"\wav\s02.wav");
 		//Txt用
 		allData = Regex.Replace(allData,@"^[ \t]*\r\n","");
 		allData = allData.Replace(@"\r","\r");
@@ -137,7 +137,7 @@ class Result2 : Form
  	{
 //Escape-------------------------------------------
   		if(e.KeyCode == Keys.Escape) {      //Escape
-			scr.PlaySound0 (Program.folder + @"\wav\se_30105.wav");
+			Scr.PlaySound0 (Program.folder + @"\wav\se_30105.wav");
  			back();
 			return;
  		}

@@ -60,7 +60,7 @@ class Area1 : Form
     {
         if (e.KeyCode == Keys.Escape)
         {
-            scr.PlaySound0(Program.folder + @"\wav\se_30105.wav");
+            Scr.PlaySound0(Program.folder + @"\wav\se_30105.wav");
             back();
         }
 

@@ -67,7 +67,7 @@ class Area3 : Form
         //-----------------
         if (e.KeyCode == Keys.Escape)
         {
-            scr.PlaySound0(Program.folder + "\\wav\\se_30105.wav");
+            Scr.PlaySound0(Program.folder + "\\wav\\se_30105.wav");
             back();
         }
 
@@ -922,7 +922,7 @@ class Result1 : Form
     {
         //-----------------
         ll.Focus();
-        scr.PlaySound0(Program.folder + "\\wav\\s02.wav");
+        Scr.PlaySound0(Program.folder + "\\wav\\s02.wav");
 
         //-----------------
         allData = Regex.Replace(allData, @"^[ \t]*\r\n", "");
@@ -965,7 +965,7 @@ class Result1 : Form
         //-----------------
         if (e.KeyCode == Keys.Escape)
         {
-            scr.PlaySound0(Program.folder + "\\wav\\se_30105.wav");
+            Scr.PlaySound0(Program.folder + "\\wav\\se_30105.wav");
             back();
             return;
         }
@@ -1049,7 +1049,7 @@ class Result1 : Form
             // throws here.
             if (item[1].IndexOf("http") == 0)
             {
-                scr.PlaySound0(Program.folder + "\\wav\\s02.wav");
+                Scr.PlaySound0(Program.folder + "\\wav\\s02.wav");
                 Clipboard.SetText(item[1]);
             }
             return;

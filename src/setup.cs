@@ -90,7 +90,7 @@ class Setup : Form
 	
 	void add()
 	{
-  		scr.PlaySound0 (Program.folder + @"\wav\se_30106.wav");
+  		Scr.PlaySound0 (Program.folder + @"\wav\se_30106.wav");
 		int num = 0;
 		// The first entry, "指定なし", has an empty path; choosing it saves an empty browser value,
 		// which opens files directly.
@@ -135,7 +135,7 @@ class Setup : Form
  	{
 //Escape-------------------------------------------
   		if(e.KeyCode == Keys.Escape) {      //Escape
-			scr.PlaySound0 (Program.folder + @"\wav\se_30105.wav");
+			Scr.PlaySound0 (Program.folder + @"\wav\se_30105.wav");
  			back();
 			return;
  		}
@@ -170,7 +170,7 @@ class Setup : Form
 	//---------------------------------------------
 	public void bt2Event(object sender, System.EventArgs e) 
    	{
- 		scr.PlaySound0 (Program.folder + @"\wav\se_30106.wav");
+ 		Scr.PlaySound0 (Program.folder + @"\wav\se_30106.wav");
 		// Any text in the box is saved, whether typed or picked.
 		ini["setup", "browser"] = tv.Text;
 		back();
@@ -178,7 +178,7 @@ class Setup : Form
 	//---------------------------------------------
 	public void bt3Event(object sender, System.EventArgs e) 
    	{
- 		scr.PlaySound0 (Program.folder + @"\wav\se_30105.wav");
+ 		Scr.PlaySound0 (Program.folder + @"\wav\se_30105.wav");
 		back();
    	}
 	//---------------------------------------------

@@ -951,7 +951,15 @@ class Execute
     public static void process(string exePath, string param = "", int sw = 1, int sw2 = 0)
     {
         ProcessStartInfo sInfo = new System.Diagnostics.ProcessStartInfo();
-        sInfo.FileName = "\"" + exePath + "\"";
+        // The path goes without quotes (callers may have quoted it); Mono cannot open a URL or a
+        // document itself, so such a file is handed to the desktop's opener, xdg-open.
+        string file = exePath.Trim('"');
+        sInfo.FileName = file;
+        if (!File.Exists(file) || (Path.HasExtension(file) && Path.GetExtension(file).ToLower() != ".exe"))
+        {
+            sInfo.FileName = "xdg-open";
+            sInfo.Arguments = "\"" + file + "\"";
+        }
 
         //アプリに渡すオプションを指定する。
         if (param != "")

@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace NetSearch.Tests
+{
+    public class MyFormTests
+    {
+        // The main window lists source/*.ini; the chosen site becomes SetData.Source and its Area1 opens,
+        // and after Area1's キャンセル the window takes Escape again and closes.
+        [Fact]
+        public void ChosenSiteOpensItsSearchFormAndEscapeCloses()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "myform" + Path.GetRandomFileName());
+            Directory.CreateDirectory(Path.Combine(dir, "source"));
+            File.WriteAllText(Path.Combine(dir, "source", "b.ini"), "[area1]\n1=text;word;q=;;\n");
+            File.WriteAllText(Path.Combine(dir, "source", "a.ini"), "[area1]\n1=text;word;q=;;\n");
+            Program.folder = dir;
+            string seen = null;
+            bool started = false;
+            var form = new MyForm();
+            var timer = new Timer { Interval = 200 };
+            var limit = DateTime.Now.AddSeconds(30);
+            timer.Tick += (s, e) =>
+            {
+                var area = Application.OpenForms.OfType<Area1>().FirstOrDefault();
+                if (area != null)
+                {
+                    seen = SetData.Source;
+                    area.Controls.OfType<Button>().First(b => b.Text == "キャンセル").PerformClick();
+                }
+                else if (seen != null || DateTime.Now > limit)
+                {
+                    timer.Stop();
+                    typeof(MyForm).GetMethod("FormClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(form, new object[] { form, new KeyEventArgs(Keys.Escape) });
+                }
+            };
+            form.Shown += (s, e) =>
+            {
+                if (started) return;
+                started = true;
+                timer.Start();
+                form.Controls.OfType<Button>().First(b => b.Text == "決定").PerformClick();
+            };
+            Application.Run(form);
+            Assert.Equal(Path.Combine(dir, "source", "a.ini"), seen);
+            Assert.True(form.IsDisposed);
+            Directory.Delete(dir, true);
+        }
+    }
+}
