@@ -5,6 +5,9 @@ using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
+// The forms tests share Application.OpenForms, the clipboard and the tools folder: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace NetSearch.Tests
 {
     public class MyFormTests
