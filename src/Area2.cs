@@ -178,6 +178,7 @@ class Area2 : Form
 		this.Hide();
 		Area2History f2 = new Area2History(this);
 		f2.ShowDialog();
+		Enabled = true;
 	}
 	// 選択履歴を挿入
 	public void insertHistory(string _str)
@@ -206,6 +207,7 @@ class Area2 : Form
 		this.Hide();
 		Area3 f3 = new Area3(this);
 		f3.ShowDialog();
+		Enabled = true;
 	}
 	//	------------------------------------------------
 	//	二画面目で来たフォームを２でなく１で閉じてくる

@@ -147,7 +147,7 @@ class Body
 		{
   			Execute.process(Program.folder + @"\" + "contents.html" ,"" , 1,1);
  		}else{
- 			Execute.process(ini["setup","browser"],Program.folder + @"\" + "contents.html",1,1);
+ 			Execute.process(ini["setup","browser"],"\"" + Program.folder + @"\" + "contents.html\"",1,1);
  		}
 		ini = new IniFile(SetData.Source);
 		

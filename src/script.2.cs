@@ -138,6 +138,7 @@ class Area1 : Form
         this.Hide();
         Area1History a2 = new Area1History(this);
         a2.ShowDialog();
+        Enabled = true;
     }
     public void insertHistory(string _str)
     {
@@ -161,6 +162,7 @@ class Area1 : Form
         this.Hide();
         Area2 a2 = new Area2(this);
         a2.ShowDialog();
+        Enabled = true;
     }
     public void back2()
     {

@@ -178,6 +178,7 @@ class Area3 : Form
         this.Hide();
         Area3History ah = new Area3History(this);
         ah.ShowDialog();
+        Enabled = true;
     }
 
     //-----------------
@@ -1086,6 +1087,7 @@ class Result1 : Form
 
         Result2 r2 = new Result2(this);
         r2.ShowDialog();
+        Enabled = true;
     }
 
     //-----------------
