@@ -79,6 +79,9 @@ namespace NetSearch.Tests
             };
             form.Shown += (s, e) => { timer.Start(); form.BeginInvoke(new Action(() => press(form))); };
             form.FormClosed += (s, e) => timer.Stop();
+            // Mono's own context sends awaits back to the first UI thread; the dialog's come back here.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new ThreadContext());
             Application.Run(form);
             timer.Dispose();
             stayedOpen = open;
@@ -254,5 +257,13 @@ namespace NetSearch.Tests
             Assert.StartsWith("スピード調整\r\n再生スピードを変更します。\r\n0.5から、2.0までです。", text);
             Assert.False(open);
         }
+    }
+
+    sealed class ThreadContext : System.Threading.SynchronizationContext
+    {
+        readonly Control control = new Control();
+        public ThreadContext() { control.CreateControl(); }
+        public override void Post(System.Threading.SendOrPostCallback d, object state) => control.BeginInvoke(d, new[] { state });
+        public override void Send(System.Threading.SendOrPostCallback d, object state) => control.Invoke(d, new[] { state });
     }
 }
