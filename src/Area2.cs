@@ -218,7 +218,6 @@ class Area2 : Form
 		this.Hide();
 		a1.back2();
 		Close(); 
-		Dispose();
 	}
 
 	//-------------------------------------------------

@@ -170,7 +170,6 @@ class Area1 : Form
         this.Hide();
         mf.AreaReturn();
         Close();
-        Dispose();
     }
     void SetForm()
     {

@@ -214,7 +214,6 @@ class Area3 : Form
         this.Hide();
         a2.back2();
         this.Close();
-        this.Dispose();
     }
 
     //-----------------
