@@ -118,7 +118,6 @@ class MyForm : Form
 	{
 		Result1 r1 = new Result1(this);
 		r1.ShowDialog();
-		Enabled = true;
 	}
 	//---------------------------------------------
 	public void SetupReturn()
