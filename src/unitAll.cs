@@ -834,9 +834,7 @@ class SetFile
             {
                 try
                 {
-                    // This instance keeps its default decoder fallback, unlike the ones in
-                    // ReadTextFile.
-                    var e = System.Text.Encoding.GetEncoding(cp);
+                    var e = System.Text.Encoding.GetEncoding(cp, System.Text.EncoderFallback.ReplacementFallback, new System.Text.DecoderReplacementFallback("[FALLBACK]"));
                     string s = e.GetString(preview, 0, n);
                     if (s.Length > 0 && !s.Contains("[FALLBACK]")) // FALLBACK のような異常文字がないかチェック
                     {
@@ -901,7 +899,7 @@ class FileLoadEncode
             {
                 try
                 {
-                    var e = System.Text.Encoding.GetEncoding(cp);
+                    var e = System.Text.Encoding.GetEncoding(cp, System.Text.EncoderFallback.ReplacementFallback, new System.Text.DecoderReplacementFallback("[FALLBACK]"));
                     string s = e.GetString(preview, 0, previewLen);
                     if (s.Length > 0 && !s.Contains("[FALLBACK]"))
                     {

@@ -12,10 +12,10 @@ namespace NetSearch.Tests
 {
     public class MyFormTests
     {
-        // The main window lists source/*.ini; the chosen site becomes SetData.Source and its Area1 opens,
-        // and after Area1's キャンセル the window takes Escape again and closes.
+        // The main window lists source/*.ini; back from 設定, Return on the list opens the chosen site's
+        // Area1 with it as SetData.Source, and after Area1's キャンセル the window takes Escape again and closes.
         [Fact]
-        public void ChosenSiteOpensItsSearchFormAndEscapeCloses()
+        public void ChosenSiteOpensItsSearchFormAfterSetupAndEscapeCloses()
         {
             string dir = Path.Combine(Path.GetTempPath(), "myform" + Path.GetRandomFileName());
             Directory.CreateDirectory(Path.Combine(dir, "source"));
@@ -29,8 +29,11 @@ namespace NetSearch.Tests
             var limit = DateTime.Now.AddSeconds(30);
             timer.Tick += (s, e) =>
             {
+                var setup = Application.OpenForms.OfType<Setup>().FirstOrDefault();
                 var area = Application.OpenForms.OfType<Area1>().FirstOrDefault();
-                if (area != null)
+                if (setup != null)
+                    setup.back();
+                else if (area != null)
                 {
                     seen = SetData.Source;
                     area.Controls.OfType<Button>().First(b => b.Text == "キャンセル").PerformClick();
@@ -47,7 +50,12 @@ namespace NetSearch.Tests
                 if (started) return;
                 started = true;
                 timer.Start();
-                form.Controls.OfType<Button>().First(b => b.Text == "決定").PerformClick();
+                // Tab, Tab, Space: 設定 has the focus when Setup opens.
+                var settings = form.Controls.OfType<Button>().First(b => b.Text == "設定");
+                form.ActiveControl = settings;
+                settings.PerformClick();
+                typeof(MyForm).GetMethod("FormClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(form, new object[] { form, new KeyEventArgs(Keys.Return) });
             };
             Application.Run(form);
             Assert.Equal(Path.Combine(dir, "source", "a.ini"), seen);

@@ -222,12 +222,14 @@ namespace NetSearch.Tests
             Assert.Equal(code, enc.WebName);
         }
 
-        [Fact]
-        public async Task LargeUtf8FilesAreReadWholeInChunks()
+        [Theory]
+        [InlineData("utf-8")]
+        [InlineData("shift_jis")]
+        public async Task LargeFilesAreReadWholeInChunksInTheirEncoding(string code)
         {
             string path = Path.Combine(dir, "large.txt");
             string text = string.Concat(Enumerable.Repeat(Japanese + "\r\n", 3000));
-            File.WriteAllText(path, text, new UTF8Encoding(false));
+            File.WriteAllBytes(path, Encoding.GetEncoding(code).GetBytes(text));
             Assert.Equal(text, SetFile.ReadLargeTextFile(path));
             Assert.Equal(text, await FileLoadEncode.ReadLargeTextFileAsync(path));
         }
