@@ -3,7 +3,7 @@ public class PythonMain {
         try {
             string curDir = System.Environment.CurrentDirectory;
             System.Environment.CurrentDirectory = new System.IO.FileInfo(System.Reflection.Assembly.GetEntryAssembly().Location).Directory.FullName;
-            string path = System.IO.Path.GetFullPath(@"D:\work\yapiska\script.exe.dll");
+            string path = System.IO.Path.GetFullPath("script.exe.dll");
             // The caller's working directory is restored before the script runs, so relative paths
             // inside the script resolve against where the launcher was started.
             System.Environment.CurrentDirectory = curDir;

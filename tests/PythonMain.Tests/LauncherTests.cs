@@ -44,17 +44,23 @@ namespace PythonMain.Tests
         }
 
         [Fact]
-        public void MissingProgramPrintsErrorAndMinusOne()
+        public void LauncherLoadsItsProgramFromItsOwnFolderWhereverItIsCopied()
         {
             string dir = TempDir();
             try
             {
-                // コンパイル済みプログラム (D:/work/yapiska/script.exe.dll) を除いてランチャーだけを写す。
+                // コンパイル済みプログラム (script.exe.dll) を除いてランチャーだけを写すと、エラーを出して -1
                 foreach (string f in Directory.GetFiles(launcherDir))
-                    File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+                    if (Path.GetFileName(f) != "script.exe.dll") File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
                 var (output, code) = Run(Path.Combine(dir, "script.exe"), Path.GetTempPath(), "a b");
                 Assert.StartsWith("Error occurred: ", output);
                 Assert.Equal(255, code);
+
+                // プログラムを横に置けば、どこに写しても走る
+                File.Copy(Path.Combine(launcherDir, "script.exe.dll"), Path.Combine(dir, "script.exe.dll"));
+                (output, code) = Run(Path.Combine(dir, "script.exe"), dir, "a b");
+                Assert.Equal("2 args: a b", output.Trim());
+                Assert.Equal(2, code);
             }
             finally { Directory.Delete(dir, true); }
         }
