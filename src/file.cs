@@ -14,7 +14,7 @@ using System.Web;
 public class Downloader
 {
     [DllImport("Urlmon.DLL", EntryPoint = "URLDownloadToFile")]
-    private extern static void URLDownloadToFile(string pCaller, string szURL,
+    private extern static int URLDownloadToFile(string pCaller, string szURL,
   string szFileName, uint dwReserved, string lpfnCB);
 
     // HTMLを取得する非同期メソッド
@@ -27,7 +27,7 @@ public class Downloader
         try
         {
             // URLからHTMLをダウンロードする
-            URLDownloadToFile(null, URL, tempFileName, 0, null);
+            Marshal.ThrowExceptionForHR(URLDownloadToFile(null, URL, tempFileName, 0, null));
 
             // ダウンロードしたHTMLを読み込む
             using (StreamReader reader = new StreamReader(tempFileName, Encoding.GetEncoding(charset)))
@@ -147,7 +147,7 @@ public class Downloader
 public static class WebDownload
 {
     [DllImport("Urlmon.DLL", EntryPoint = "URLDownloadToFile")]
-    private extern static void URLDownloadToFile(string pCaller, string szURL,
+    private extern static int URLDownloadToFile(string pCaller, string szURL,
   string szFileName, uint dwReserved, string lpfnCB);
 
     /// <summary>
@@ -157,7 +157,7 @@ public static class WebDownload
     public static string GetHtml(string url, string chacode = "UTF-8", int num = 0)
     {
         string tempFileName = Program.folder+"\\tmp.html";
-        URLDownloadToFile(null, url, tempFileName, 0, null);
+        Marshal.ThrowExceptionForHR(URLDownloadToFile(null, url, tempFileName, 0, null));
 
         StreamReader reader = new StreamReader(tempFileName, Encoding.GetEncoding(chacode));
         string content = reader.ReadToEnd();
@@ -189,7 +189,7 @@ public static class WebDownload
     public static string GetHtml2(string url, string chacode = "UTF-8", int num = 0)
     {
         string tempFileName = Program.folder + "\\tmp.html";
-        URLDownloadToFile(null, url, tempFileName, 0, null);
+        Marshal.ThrowExceptionForHR(URLDownloadToFile(null, url, tempFileName, 0, null));
 
         string content = SetFile.ReadTextFile(tempFileName);
 
@@ -203,7 +203,7 @@ public static class WebDownload
     {
         string currentDirectory = Directory.GetCurrentDirectory();
         string path = currentDirectory + "\\" + filename;
-        URLDownloadToFile(null, url, path, 0, null);
+        Marshal.ThrowExceptionForHR(URLDownloadToFile(null, url, path, 0, null));
     }
     /// <summary>
     /// Passing true lets a byte order mark in the stream override chacode.

@@ -124,8 +124,8 @@ public static class MciPlayer
     /// </summary>
     static Dictionary<string, string> fileAliasMap = new Dictionary<string, string>();
     /// <summary>
-    /// Holds true once CheckFinishedFiles has reported a file as stopped. Every play command resets
-    /// it to false.
+    /// Holds true once CheckFinishedFiles has reported a file as stopped, and from Open until the
+    /// file is first played. Every play command resets it to false.
     /// </summary>
     static Dictionary<string, bool> fileFinishedMap = new Dictionary<string, bool>();
     /// <summary>
@@ -149,7 +149,7 @@ public static class MciPlayer
                 mciSendString(openCommand, null, 0, IntPtr.Zero);
                 
                 fileAliasMap[filePath] = alias;
-                fileFinishedMap[filePath] = false;
+                fileFinishedMap[filePath] = true;
                 aliasCounter++;
             }
         }
@@ -990,7 +990,7 @@ class Execute
         Process p = System.Diagnostics.Process.Start(sInfo);
         if (sw2 == 1)
         {
-            p.WaitForExit();
+            p?.WaitForExit();
         }
     }
 
