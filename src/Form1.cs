@@ -328,6 +328,7 @@ public class Form1 : Form
 
 		if (!File.Exists(exe))
 		{
+			urlQueue.Dequeue();
 			MessageBox.Show("yt-dlp.exe が見つかりません。");
 			return;
 		}
@@ -383,6 +384,7 @@ public class Form1 : Form
 					}
 					Thread.Sleep(200);
 				}
+				currentProc.Dispose();
 			}
 			catch
 			{
