@@ -744,7 +744,8 @@ namespace ScriptRegion
 
             Graphics.TranslateTransform(clipRectX, clipRectY);
             var rect = new RectangleF(0, 0, e.ClipRectangle.Width, e.ClipRectangle.Height);
-            Graphics.Clip = new System.Drawing.Region(rect);
+            System.Drawing.Region clipRegion = new System.Drawing.Region(rect);
+            Graphics.Clip = clipRegion;
             if (this.Regions != null)
             {
                 foreach (var subRegion in this.Regions)
@@ -765,6 +766,8 @@ namespace ScriptRegion
 
             Graphics.Restore(gs);
             Graphics.Clip = oldRegion;
+            oldRegion.Dispose();
+            clipRegion.Dispose();
             Graphics.SmoothingMode = oldSmoothingMode;
         }
 
