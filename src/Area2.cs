@@ -208,6 +208,7 @@ class Area2 : Form
 		Area3 f3 = new Area3(this);
 		f3.ShowDialog();
 		Enabled = true;
+		userClosingFlag = true;		// 戻った画面は閉じるボタンで閉じられる
 	}
 	//	------------------------------------------------
 	//	二画面目で来たフォームを２でなく１で閉じてくる
@@ -465,7 +466,7 @@ class Area2 : Form
 		// entry, and param keeps the order of the file.
 		foreach (string ss in iniList)	// iniListから取得
 		{
-			if (ss == "") { continue; }
+			if (string.IsNullOrEmpty(ss)) { continue; }
 			string[] sp = iniList[cc].Split(new char[] {';'});		// ini-list
 			if (sp[0] == "submit")
 			{

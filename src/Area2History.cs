@@ -115,6 +115,8 @@ class Area2History : Form
 	// 挿入する
 	private void insert()
 	{
+		// 選択がなければ何もしない
+		if (lv.SelectedItems.Count == 0) { return; }
 		int i = lv.SelectedItems[0].Index;
 		// 該当項目は消す
 		string str = lines[i];

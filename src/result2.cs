@@ -70,9 +70,6 @@ class Result2 : Form
 		{
 			html = "検索結果ナシ";
 		}
-  		// Script and style blocks are removed before entities are decoded, so decoded "<" text
-  		// inside them cannot form new tags.
-  		html = Kaiseki.Delete(html,"<noscript.*?</noscript>|<javascript.*?</javascript>|<script.*?</script>|<style.*?</style>");
   		html = System.Text.RegularExpressions.Regex.Replace(html, "\t+", "");
   		// &amp; is decoded first, so "&amp;lt;" becomes "<", not "&lt;".
   		html = System.Text.RegularExpressions.Regex.Replace(html,"&amp;","&");
@@ -80,6 +77,9 @@ class Result2 : Form
   		html = System.Text.RegularExpressions.Regex.Replace(html,"&lt;","<");
   		html = System.Text.RegularExpressions.Regex.Replace(html,"&gt;",">");
   		html = System.Text.RegularExpressions.Regex.Replace(html,"&yen;","\\");
+  		// Script and style blocks are removed after entities are decoded, so escaped markup that
+  		// the decoding turns into tags is removed too, before the page is saved and opened.
+  		html = Kaiseki.Delete(html,"<noscript.*?</noscript>|<javascript.*?</javascript>|<script.*?</script>|<style.*?</style>");
 		// With result1 mode=1, the cleaned page is also saved as contents.html and opened before
 		// the list is built.
 		if(ini["result1","mode"] == "1")

@@ -139,6 +139,7 @@ class Area1 : Form
         Area1History a2 = new Area1History(this);
         a2.ShowDialog();
         Enabled = true;
+        userClosingFlag = true;     // 戻った画面は閉じるボタンで閉じられる
     }
     public void insertHistory(string _str)
     {
@@ -163,6 +164,7 @@ class Area1 : Form
         Area2 a2 = new Area2(this);
         a2.ShowDialog();
         Enabled = true;
+        userClosingFlag = true;     // 戻った画面は閉じるボタンで閉じられる
     }
     public void back2()
     {
@@ -449,7 +451,7 @@ class Area1 : Form
         cc = 1;
         foreach (string s in iniList)
         {
-            if (s == "")
+            if (string.IsNullOrEmpty(s))
             {
                 continue;
             }
@@ -664,6 +666,10 @@ class Area1History : Form
     /// </summary>
     private void insert()
     {
+        if (lv.SelectedItems.Count == 0)
+        {
+            return;
+        }
         int n = lv.SelectedItems[0].Index;
         string ve = lines[n];
         // Blanking the chosen slot keeps it from appearing twice when the rest are added.

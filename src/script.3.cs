@@ -126,6 +126,8 @@ class Area3 : Form
                     Control cn2 = this.ActiveControl;
                     // Ctrl+Delete clears this box's stored history. It blanks entries in order and
                     // stops at the first empty one, which ends the list.
+                    if (cn2.Name.IndexOf("tb") == -1)
+                        break;
                     SetData.Num = int.Parse(cn2.Name.Substring(2)) + 1;
                     if (ini["history" + SetData.Num, "1"] == "")
                         break;
@@ -524,9 +526,9 @@ class Area3 : Form
         cc = 1;
         foreach (string entry in iniList)
         {
-            // The entry text is only tested for emptiness. The fields are read through cc, which
-            // assumes the entries are consecutive from 1.
-            if (entry == "")
+            // Slot 0 and the unused slots after the last entry are null and skipped. The fields are
+            // read through cc, which assumes the entries are consecutive from 1.
+            if (string.IsNullOrEmpty(entry))
                 continue;
 
             string[] lista = iniList[cc].Split(';');
@@ -740,7 +742,9 @@ class Area3History : Form
 	void insert()
 	{
         // Moves the chosen keyword to the front and keeps the order of the rest. Blanking its slot
-        // first keeps it from being written twice.
+        // first keeps it from being written twice. With no item selected nothing happens.
+        if (lv.SelectedItems.Count == 0)
+            return;
         int num = lv.SelectedItems[0].Index;
 
         string insStr = lines[num];
@@ -892,7 +896,6 @@ class Result1 : Form
             html = "検索結果ナシ";
 
         //-----------------
-        html = Kaiseki.Delete(html, "<noscript.*?</noscript>|<javascript.*?</javascript>|<script.*?</script>|<style.*?</style>");
         html = Regex.Replace(html, "\t+", "");
 
         // &amp; is decoded first, so text such as "&amp;lt;" becomes "&lt;" and then "<".
@@ -901,6 +904,8 @@ class Result1 : Form
         html = Regex.Replace(html, "&lt;", "<");
         html = Regex.Replace(html, "&gt;", ">");
         html = Regex.Replace(html, "&yen;|&#165;", "\\");
+        // Removed after the decoding, so escaped markup that it turns into script tags goes too.
+        html = Kaiseki.Delete(html, "<noscript.*?</noscript>|<javascript.*?</javascript>|<script.*?</script>|<style.*?</style>");
 
         //-----------------
         if (ini["result1", "mode"] == "1")
@@ -995,6 +1000,8 @@ class Result1 : Form
         if (e.KeyCode == Keys.Enter)
         {
             //-----------------
+            if (lv.SelectedItems.Count == 0)
+                return;
             int num = lv.SelectedItems[0].Index;
 
             string[] items = lines[num].Split(new string[] { "&&" }, StringSplitOptions.None);
@@ -1042,12 +1049,14 @@ class Result1 : Form
         //-----------------
         if (e.Control && e.KeyCode == Keys.C)
         {
+            if (lv.SelectedItems.Count == 0)
+                return;
             int num = lv.SelectedItems[0].Index;
 
             string[] item = lines[num].Split(new string[] { "&&" }, StringSplitOptions.None);
             // Copying or opening needs a second part that starts with "http". A line with no "&&"
-            // throws here.
-            if (item[1].IndexOf("http") == 0)
+            // is left alone.
+            if (item.Length > 1 && item[1].IndexOf("http") == 0)
             {
                 Scr.PlaySound0(Program.folder + "\\wav\\s02.wav");
                 Clipboard.SetText(item[1]);
@@ -1058,10 +1067,12 @@ class Result1 : Form
         //-----------------
         if (e.Control && e.KeyCode == Keys.E)
         {
+            if (lv.SelectedItems.Count == 0)
+                return;
             int num = lv.SelectedItems[0].Index;
 
             string[] item = lines[num].Split(new string[] { "&&" }, StringSplitOptions.None);
-            if (item[1].IndexOf("http") == 0)
+            if (item.Length > 1 && item[1].IndexOf("http") == 0)
             {
                 Body.body5(item[1]);
             }
@@ -1087,6 +1098,7 @@ class Result1 : Form
         Result2 r2 = new Result2(this);
         r2.ShowDialog();
         Enabled = true;
+        userClosingFlag = true;
     }
 
     //-----------------

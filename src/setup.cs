@@ -140,7 +140,7 @@ class Setup : Form
 			return;
  		}
 //Up/Left-------------------------------------------
-  		if( (e.KeyCode == Keys.Up)||(e.KeyCode == Keys.Left) ) {      
+  		if( ((e.KeyCode == Keys.Up)||(e.KeyCode == Keys.Left)) && ActiveControl == lb ) {      
   			int num = lb.SelectedIndex - 1;
 			if(num < 0)
 			{
@@ -150,7 +150,7 @@ class Setup : Form
 			tv.Text = arr[1];
 		} 
 //Down/Right-------------------------------------------
-  		if( (e.KeyCode == Keys.Down)||(e.KeyCode == Keys.Right) ) {      
+  		if( ((e.KeyCode == Keys.Down)||(e.KeyCode == Keys.Right)) && ActiveControl == lb ) {      
   			int num = lb.SelectedIndex + 1;
 			if(num > lb.Items.Count - 1)
 			{

@@ -291,5 +291,100 @@ namespace NetSearch.Tests
             Assert.Equal(new[] { "指定なし", "chrome" }, listed);
             Assert.Equal(browser, new IniFile(Path.Combine(dir, "netsearch.ini"))["setup", "browser"]);
         }
+
+        // 設定: 欄に打ったパスは ← → (キャレット移動) で書き換わらず、そのまま保存する
+        [Fact]
+        public void SetupKeepsATypedPathWhileTheCaretMoves()
+        {
+            Drive((() => true, () => Shown<MyForm>().bt2Event(null, EventArgs.Empty)),
+                On<Setup>(s => { var tv = F<TextBox>(s, "tv"); s.ActiveControl = tv; tv.Text = "/usr/bin/firefox"; Key(s, Keys.Left); Key(s, Keys.Right); Click(s); }),
+                On<MyForm>(m => { }));
+            Assert.Equal("/usr/bin/firefox", new IniFile(Path.Combine(dir, "netsearch.ini"))["setup", "browser"]);
+        }
+
+        // 次の画面や履歴から戻った画面も、閉じるボタン (Close) で閉じる
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        [InlineData(2)]
+        public void ScreenComeBackToClosesByTheCloseButton(int way)
+        {
+            Site(t => t.Replace("2=submit;検索;search", way == 1 ? "2=submit;次へ;next\n[area3]\n1=submit;検索;search" : "2=submit;検索;search"));
+            new IniFile(Ini)["history1", "1"] = "wav";
+            bool open = true;
+            Action<Form> close = f => { f.Close(); open = f.Visible; };
+            Action<Area1> go = a => { F<TextBox[]>(a, "tb")[0].Text = "sound"; Click(a); };
+            var steps = new[] {
+                new[] { On<Area1>(a => { a.ActiveControl = F<TextBox[]>(a, "tb")[0]; Key(a, Keys.Down); }), On<Area1History>(h => Key(h, Keys.Escape)), On<Area1>(close) },
+                new[] { On(go), On<Area2>(Click), On<Area3>(a => Key(a, Keys.Escape)), On<Area2>(close) },
+                new[] { On(go), On<Area2>(Click), On<Result1>(r => { Pick(F<ListView>(r, "lv"), 3); Key(r, Keys.Enter); }), On<Result2>(r => Key(r, Keys.Escape)), On<Result1>(close) } }[way];
+            Drive(new[] { Open }.Concat(steps).ToArray());
+            Assert.False(open);
+        }
+
+        // 送信の欄がない画面でも、Ctrl+Enter は組んだアドレスをコピーする
+        [Theory]
+        [InlineData("4=submit;次へ;next", "")]
+        [InlineData("2=submit;検索;search", "&num=3")]
+        public void CopyShortcutWorksWithoutASubmitEntry(string submit, string area2)
+        {
+            Site(t => t.Replace(submit, ""));
+            string copied = null;
+            Action<Form> copy = f => { Key(f, Keys.Control | Keys.Enter); copied = Clipboard.GetText(); };
+            Action<Area1> area1 = a => { F<TextBox[]>(a, "tb")[0].Text = "sound"; if (area2 == "") copy(a); else Click(a); };
+            Drive(area2 == "" ? new[] { Open, On(area1) } : new[] { Open, On(area1), On<Area2>(copy) });
+            Assert.Equal($"http://127.0.0.1:{site.Port}/search?ie=UTF-8&q=sound&sort=rel&title=0" + area2, copied);
+        }
+
+        // Area3: リストやボタンの上の Ctrl+Delete は履歴を消さない
+        [Fact]
+        public void Area3CtrlDeleteOffATextBoxKeepsTheHistory()
+        {
+            Site(t => t.Replace("2=submit;検索;search", "2=submit;次へ;next\n[area3]\n1=select;頁;&page=;0;1:1,2:2\n2=submit;検索;search"));
+            new IniFile(Ini)["history1", "1"] = "wav";
+            Drive(Open, On<Area1>(Click), On<Area2>(Click),
+                On<Area3>(a => { foreach (Control c in new Control[] { F<ListBox[]>(a, "lb")[0], F<Button>(a, "btn1") }) { a.ActiveControl = c; Key(a, Keys.Control | Keys.Delete); } }));
+            Assert.Equal("wav", new IniFile(Ini)["history1", "1"]);
+        }
+
+        // 履歴の一覧で選択を外すと、Enter も ← も何もしない
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void HistoryWithNothingSelectedIgnoresEnterAndArrows(bool area2)
+        {
+            Site(t => t.Replace("1=select;件数", "1=text;除外;&not=\n2=select;件数").Replace("2=submit;検索", "3=submit;検索"));
+            new IniFile(Ini)["history1", "1"] = "wav";
+            Action<Form> down = f => { f.ActiveControl = F<TextBox[]>(f, "tb")[0]; Key(f, Keys.Down); };
+            Action<Form> none = h => { Pick(F<ListView>(h, "lv"), -1); Key(h, Keys.Enter); Key(h, Keys.Left); Key(h, Keys.Escape); };
+            Drive(area2 ? new[] { Open, On<Area1>(Click), On<Area2>(down), On<Area2History>(none), On<Area2>(f => { }) }
+                : new[] { Open, On<Area1>(down), On<Area1History>(none), On<Area1>(f => { }) });
+        }
+
+        // 結果のない一覧 (区切りのない行) で Ctrl+C、Ctrl+E、選択のない Enter は何もしない
+        [Fact]
+        public void EmptyResultListIgnoresCopySaveAndEnter()
+        {
+            Drive(Open,
+                On<Area1>(a => { F<TextBox[]>(a, "tb")[0].Text = "zzz"; Click(a); }),
+                On<Area2>(Click),
+                On<Result1>(r => { Key(r, Keys.Control | Keys.C); Key(r, Keys.Control | Keys.E); Pick(F<ListView>(r, "lv"), -1); Key(r, Keys.Enter); }));
+            Assert.Empty(Opened());
+        }
+
+        // 本文モード 1: ページに文字として出る script のタグは、保存して開く本文でタグにならない
+        [Fact]
+        public void EscapedScriptTextIsNoTagInTheSavedBody()
+        {
+            Site(t => t.Replace("mode=next", "mode=1").Replace("<table@@results@@</table", "<h1@@>@@</h1"));
+            SetData.Source = Ini;
+            foreach (Func<Form> open in new Func<Form>[] { () => new Result1(null), () => new Result2(null) })
+            {
+                SetData.Param = $"http://127.0.0.1:{site.Port}/search?ie=UTF-8&q=%3Cscript%3E%3C%2Fscript%3E";
+                File.Delete(Path.Combine(dir, "contents.html"));
+                open().Dispose();
+                Assert.StartsWith("<h1>「」の検索結果", File.ReadAllText(Path.Combine(dir, "contents.html")));
+            }
+        }
     }
 }
