@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -110,11 +111,12 @@ public class DistortionOverdriveForm : Form
         for (int i = 0; i <= 10; i++)
         {
             double v = i / 10.0;
-            // Items are stored as "0.0" strings. The default "1.0" must match one of them exactly
-            // or nothing is selected.
+            // Items are stored as "0.0" strings in the current culture ("1,0" where the decimal
+            // separator is a comma). The default is formatted the same way, since it must match one
+            // of them exactly or nothing is selected.
             _mixComboBox.Items.Add(v.ToString("0.0"));
         }
-        _mixComboBox.SelectedItem = "1.0";
+        _mixComboBox.SelectedItem = 1.0.ToString("0.0");
         this.Controls.Add(_mixComboBox);
 
         top += rowH;
@@ -222,9 +224,10 @@ public class DistortionOverdriveForm : Form
                         Path.GetDirectoryName(file),
                         Path.GetFileNameWithoutExtension(file) + "_tmp.wav");
 
+                    // mix の小数点はカルチャによらず "." で書く（"," はフィルタの区切りになる）
                     string args =
                         $"-y -i \"{file}\" " +
-                        $"-af \"acrusher=level_in=1:level_out=1:bits={bits}:mix={mix.ToString("0.0")}:mode={modeStr}\" " +
+                        $"-af \"acrusher=level_in=1:level_out=1:bits={bits}:mix={mix.ToString("0.0", CultureInfo.InvariantCulture)}:mode={modeStr}\" " +
                         $"\"{tmp}\"";
 
                     var psi = new ProcessStartInfo
@@ -243,10 +246,17 @@ public class DistortionOverdriveForm : Form
                         // block on a full pipe and never exit.
                         p.StandardError.ReadToEnd();
                         p.WaitForExit();
+                        // 失敗した変換の出力（途中までのもの）は消し、エラーとして知らせる
+                        if (p.ExitCode != 0)
+                        {
+                            File.Delete(tmp);
+                            throw new Exception("ffmpeg.exe がエラーで終了しました（終了コード " + p.ExitCode + "）。");
+                        }
                     }
 
-                    // The original file is replaced only if output was produced. A failed run
-                    // leaves the original untouched but still covered by the backup.
+                    // The original file is replaced only if the converter succeeded and produced
+                    // output. A failed run leaves the original untouched but still covered by the
+                    // backup.
                     if (File.Exists(tmp))
                     {
                         File.Delete(file);

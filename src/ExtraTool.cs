@@ -74,6 +74,9 @@ public class SpeedForm : Form
 
 
         string[] targetFiles = SetData.SelectList;
+        // txtInput is read here on the UI thread, not in the pool threads below; quotes are removed
+        // so the value cannot break the quoted path argument.
+        string value = txtInput.Text.Replace("\"", "");
 
         foreach (string targetFile in targetFiles)
         {
@@ -82,10 +85,8 @@ public class SpeedForm : Form
             // Files are converted one after another; each await finishes before the next starts.
             await Task.Run(() =>
             {
-                // txtInput is read from a pool thread here; quotes are removed so the value cannot
-                // break the quoted path argument.
                 Execute.process(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools", "speedChanger.exe"),
-                    $"\"{path}\" {txtInput.Text.Replace("\"", "")}", 0, 1);
+                    $"\"{path}\" {value}", 0, 1);
             });
         }
 
@@ -163,6 +164,8 @@ public class PitchForm : Form
 
 
         string[] targetFiles = SetData.SelectList;
+        // 入力欄は UI スレッドで読んでおく（プールスレッドからは読まない）
+        string value = txtInput.Text.Replace("\"", "");
 
         foreach (string targetFile in targetFiles)
         {
@@ -171,7 +174,7 @@ public class PitchForm : Form
             await Task.Run(() =>
             {
                 Execute.process(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools", "pitchChanger.exe"),
-                    $"\"{path}\" {txtInput.Text.Replace("\"", "")}", 0, 1);
+                    $"\"{path}\" {value}", 0, 1);
             });
         }
 
@@ -405,10 +408,12 @@ public class ChorusForm : Form
 
                     // A zero exit code alone is not trusted; the output file must also exist
                     // before the original is replaced. File.Delete does nothing when tempFile was
-                    // never written, so this cleanup is harmless after a failed run.
+                    // never written, so this cleanup is harmless after a failed run, which is shown
+                    // like any other error.
                     if (exitCode != 0 || !File.Exists(tempFile))
                     {
                         File.Delete(tempFile);
+                        MessageBox.Show("エラー: ffmpeg.exe がエラーで終了しました（終了コード " + exitCode + "）。\nファイル: " + filePath);
                         return;
                     }
 

@@ -100,8 +100,8 @@ public class PanForm : Form
 		// worker once every file is done.
 		Task.Run(() =>
 		{
-			// Files run in parallel, and an exception in one file is swallowed without stopping
-			// the others.
+			// Files run in parallel, and an exception in one file shows its own message without
+			// stopping the others.
 			Parallel.ForEach(wavFiles, wavFile =>
 			{
 				try
@@ -117,13 +117,15 @@ public class PanForm : Form
 					float c0 = (100 - panValue) / 100f;
 					float c1 = panValue / 100f;
 
-					string panArgs = $"-y -i \"{tempWav}\" -af \"pan=stereo|c0={c0}*c0|c1={c1}*c1\" \"{wavFile}\"";
+					// 小数点はカルチャによらず "." で書く（"," はフィルタの区切りになる）
+					string panArgs = FormattableString.Invariant($"-y -i \"{tempWav}\" -af \"pan=stereo|c0={c0}*c0|c1={c1}*c1\" \"{wavFile}\"");
 					RunFFmpeg(ffmpegPath, panArgs);
 
 					if (File.Exists(tempWav)) File.Delete(tempWav);
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
+					MessageBox.Show($"ファイル: {wavFile}\nエラー: {ex.Message}", "エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
 			});
 
@@ -149,7 +151,11 @@ public class PanForm : Form
 		{
 			process.StartInfo = psi;
 			process.Start();
+			// 標準エラーを最後まで読む（読まないとパイプが埋まり ffmpeg が止まる）
+			process.StandardError.ReadToEnd();
 			process.WaitForExit();
+			// 失敗した ffmpeg の出力は使わない
+			if (process.ExitCode != 0) throw new Exception($"ffmpeg.exe がエラーで終了しました（終了コード {process.ExitCode}）。");
 		}
 	}
 }

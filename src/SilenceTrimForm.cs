@@ -45,14 +45,14 @@ public class SilenceTrimForm : Form
         stopThresholdBox = new TextBox() { Left = left + labelWidth + 10, Top = top, Width = textWidth, Text = "-50" };
         top += 30;
 
-        // 開始無音時間
+        // 開始無音時間（既定値は入力と同じく現在のカルチャで書く）
         Label lblStartS = new Label() { Text = "開始無音時間（秒）[0.01～10]", Left = left, Top = top, Width = labelWidth };
-        startSilenceBox = new TextBox() { Left = left + labelWidth + 10, Top = top, Width = textWidth, Text = "0.1" };
+        startSilenceBox = new TextBox() { Left = left + labelWidth + 10, Top = top, Width = textWidth, Text = 0.1.ToString() };
         top += 30;
 
         // 停止無音時間
         Label lblStopS = new Label() { Text = "停止無音時間（秒）[0.01～10]", Left = left, Top = top, Width = labelWidth };
-        stopSilenceBox = new TextBox() { Left = left + labelWidth + 10, Top = top, Width = textWidth, Text = "0.1" };
+        stopSilenceBox = new TextBox() { Left = left + labelWidth + 10, Top = top, Width = textWidth, Text = 0.1.ToString() };
         top += 40;
 
         // ステータス表示
@@ -142,9 +142,10 @@ public class SilenceTrimForm : Form
             if (!File.Exists(ffmpegPath)) return;
 
             string tempPath = Path.Combine(Path.GetDirectoryName(inputPath), Path.GetFileNameWithoutExtension(inputPath) + "_tmp.wav");
-            // Values are written with at most two decimals, for example -50 gives "-50dB" and 0.1
-            // gives "0.1". One period at each end trims only the leading and the trailing silence.
-            string args = $"-y -i \"{inputPath}\" -af \"silenceremove=start_periods=1:start_threshold={startThreshold:0.##}dB:start_silence={startSilence:0.##}:stop_periods=1:stop_threshold={stopThreshold:0.##}dB:stop_silence={stopSilence:0.##}\" \"{tempPath}\"";
+            // Values are written with at most two decimals and a "." in any culture, for example -50
+            // gives "-50dB" and 0.1 gives "0.1". One period at each end trims only the leading and
+            // the trailing silence.
+            string args = FormattableString.Invariant($"-y -i \"{inputPath}\" -af \"silenceremove=start_periods=1:start_threshold={startThreshold:0.##}dB:start_silence={startSilence:0.##}:stop_periods=1:stop_threshold={stopThreshold:0.##}dB:stop_silence={stopSilence:0.##}\" \"{tempPath}\"");
 
             var psi = new ProcessStartInfo
             {
@@ -164,15 +165,25 @@ public class SilenceTrimForm : Form
                 // before WaitForExit.
                 proc.StandardError.ReadToEnd();
                 proc.WaitForExit();
+                // 失敗した実行の出力（途中までのもの）は消し、エラーとして知らせる
+                if (proc.ExitCode != 0)
+                {
+                    File.Delete(tempPath);
+                    throw new Exception("ffmpeg.exe がエラーで終了しました（終了コード " + proc.ExitCode + "）。");
+                }
             }
 
-            // The original file is replaced only when a temp output exists.
+            // The original file is replaced only when the tool succeeded and a temp output exists.
             if (File.Exists(tempPath))
             {
                 File.Delete(inputPath);
                 File.Move(tempPath, inputPath);
             }
         }
-        catch (Exception) { }
+        catch (Exception ex)
+        {
+            // ファイルごとにエラーを知らせ、ほかのファイルは続ける
+            MessageBox.Show("エラー: " + ex.Message + "\nファイル: " + inputPath);
+        }
     }
 }

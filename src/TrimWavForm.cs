@@ -99,11 +99,12 @@ public class TrimWavForm : Form
 				string tempAfter = Path.Combine(Path.GetDirectoryName(filePath), baseName + "_temp_after.wav");
 				string tempFinal = Path.Combine(Path.GetDirectoryName(filePath), baseName + "_temp_final.wav");
 
-				// 最初の部分
-				RunFFmpeg(ffmpegPath, $"-y -i \"{filePath}\" -ss 0 -t {startSec} \"{tempBefore}\"");
+				// 最初の部分（後ろの部分と同じく元の形式のままコピーし、結合する二つの形式をそろえる。
+				// 切れ目はパケット単位なので数ミリ秒ずれる）。秒数の小数点はカルチャによらず "." で書く
+				RunFFmpeg(ffmpegPath, FormattableString.Invariant($"-y -i \"{filePath}\" -ss 0 -t {startSec} -acodec copy \"{tempBefore}\""));
 
 				// 後ろの部分
-				RunFFmpeg(ffmpegPath, $"-y -i \"{filePath}\" -ss {endSec} -acodec copy \"{tempAfter}\"");
+				RunFFmpeg(ffmpegPath, FormattableString.Invariant($"-y -i \"{filePath}\" -ss {endSec} -acodec copy \"{tempAfter}\""));
 
 				// concatリスト作成
 				string listFile = Path.Combine(Path.GetDirectoryName(filePath), baseName + "_concat.txt");
@@ -154,7 +155,11 @@ public class TrimWavForm : Form
 		// Each step waits for ffmpeg to exit before the next step reads its output.
 		using (var proc = Process.Start(psi))
 		{
+			// 標準エラーを最後まで読む（読まないとパイプが埋まり ffmpeg が止まる）
+			proc.StandardError.ReadToEnd();
 			proc.WaitForExit();
+			// 失敗した手順の出力で元のファイルを上書きしない
+			if (proc.ExitCode != 0) throw new Exception($"ffmpeg.exe がエラーで終了しました（終了コード {proc.ExitCode}）。");
 		}
 	}
 }

@@ -171,12 +171,94 @@ namespace NetSearch.Tests
             Assert.Equal(new[] { "pitch変更を元に戻す(&U)\tCtrl + Z" }, Undo());
         }
 
-        // Runs body with tools/ffmpeg.exe moved away.
-        static void WithoutFfmpeg(Action body)
+        // Runs body with tools/ffmpeg.exe moved away (and the shell script standIn in its place, if given).
+        static void WithoutFfmpeg(Action body, string standIn = null)
         {
             string ff = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools", "ffmpeg.exe");
             File.Move(ff, ff + ".away");
-            try { body(); } finally { File.Move(ff + ".away", ff); }
+            if (standIn != null) { File.WriteAllText(ff, "#!/bin/sh\n" + standIn); Sh($"chmod +x '{ff}'"); }
+            try { body(); } finally { File.Delete(ff); File.Move(ff + ".away", ff); }
+        }
+
+        // Gives the track a comment of 2000 lines, which ffmpeg's log shows line by line (well over a pipe's 64 KB).
+        static void Comment(string f) => Sh($"ffmpeg -v error -i '{f}' -metadata comment=\"$(seq 2000)\" -c copy '{f}.wav' && mv '{f}.wav' '{f}'");
+
+        static void InGerman(Action body)
+        {
+            var c = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { body(); } finally { System.Threading.Thread.CurrentThread.CurrentCulture = c; }
+        }
+
+        // Runs the dialog in the example host (TrimWavForm finds tools/ beside the running exe only; a dialog
+        // that hangs is ended with it), focuses its first box named by the pattern box and types keys; true if
+        // it closed within 60 s.
+        static bool Example(string dialog, string box, string keys)
+        {
+            var psi = new ProcessStartInfo("mono", $"AudioDialogs.exe {dialog} \"{SetData.tmpPath}\" \"{SetData.tmpBack}\" " + string.Join(" ", SetData.SelectList.Select(Path.GetFileName)))
+            { UseShellExecute = false, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory };
+            using (var p = Process.Start(psi))
+            {
+                Sh($"w=$(timeout 60 xdotool search --sync --onlyvisible --name '{box}' | sort -n | head -1) && xdotool windowfocus --sync $w sleep 1 type --delay 100 '{keys}'");
+                if (!p.WaitForExit(60000)) { p.Kill(); return false; }
+                return true;
+            }
+        }
+
+        [Fact]
+        public void PanFormPansATrackWithALongComment()
+        {
+            var t = Tracks("a.wav=-c 1 @ synth 2 sine 660 gain -6");
+            Comment(t[0]);
+            Assert.True(Example("PanForm", "^50$", "0\t "));
+            Assert.True(Max(t[0], "", 1) > 0.3);
+            Assert.Equal(0.0, Max(t[0], "", 2));
+        }
+
+        [Fact]
+        public void TrimWavFormCutsA24BitTrackAndOneWithALongComment()
+        {
+            var t = Tracks("a.wav=-b 24 -c 2 @ synth 10 sine 440 gain -6", "b.wav=-c 1 @ synth 10 sine 660 gain -6");
+            Comment(t[1]);
+            Assert.True(Example("TrimWavForm", "^0\\.0$", "2.5\t4.0\t "));
+            // 0–2.5 s and 4.0–10 s remain, each track in its own format.
+            Assert.All(t, f => Assert.Equal(8.5, Dur(f), 1));
+            Assert.All(t, f => Assert.InRange(Max(f), 0.45, 0.55));
+            Assert.Equal("24", Sh($"soxi -b '{t[0]}'").Trim());
+        }
+
+        [Fact]
+        public void PanAndDistortionOverdriveFormWorkUnderACommaCulture()
+        {
+            var t = Tracks("a.wav=-c 2 @ synth 2 sine 440 gain -6", "b.wav=-c 1 @ synth 2 sine 660 gain -6");
+            SetData.SelectList = new[] { t[0] };
+            InGerman(() => Show(new PanForm(), f => Press(f, "実行", "50"), out _));
+            // The middle keeps half the level on each side.
+            Assert.All(new[] { 1, 2 }, ch => Assert.Equal(0.25, Max(t[0], "", ch), 2));
+            SetData.SelectList = new[] { t[1] };
+            object mix = null;
+            InGerman(() => Show(new DistortionOverdriveForm(), f =>
+            {
+                var boxes = f.Controls.OfType<ComboBox>().ToArray();
+                mix = boxes[1].SelectedItem;
+                boxes[0].SelectedItem = "4";
+                boxes[1].SelectedIndex = 0;
+                f.Controls.OfType<Button>().First(b => b.Text == "実行").PerformClick();
+            }, out _));
+            Assert.Equal("1,0", mix);
+            Assert.True(double.Parse(Stat($"-m '{t[1]}' -v -1 '{Path.Combine(back, "2", "b.wav")}' -n", "Maximum amplitude")) > 0.03);
+        }
+
+        [Fact]
+        public void SilenceTrimFormKeepsTheTrackWhenFfmpegFailsMidway()
+        {
+            var t = Tracks("a.wav=-c 1 @ synth 1 sine 440 pad 1 1");
+            var msgs = new List<string>();
+            // As on a full disk: the output gets the head of the track, then ffmpeg fails.
+            WithoutFfmpeg(() => msgs = Show(new SilenceTrimForm(), f => Press(f, "実行"), out _), "for a; do :; done; head -c 1000 \"$3\" > \"$a\"; exit 1");
+            Assert.Equal(File.ReadAllBytes(Path.Combine(back, "1", "a.wav")), File.ReadAllBytes(t[0]));
+            Assert.Equal(new[] { "a.wav" }, Directory.GetFiles(work).Select(Path.GetFileName));
+            Assert.Contains("終了コード 1", Assert.Single(msgs));
         }
 
         [Fact]
