@@ -1,5 +1,5 @@
 /*
- * Replacement for the two kernel32.dll INI functions IniFile (src/script.cs) calls, for Mono on
+ * Replacement for the two kernel32.dll INI functions IniFile (src/IniFile.cs) calls, for Mono on
  * Linux: reads and writes "[section] key=value" files as Windows does. Section and key names are
  * compared without case; a missing file, section or key gives the default; the value is cut to
  * the buffer size less one (bytes, at a UTF-8 character boundary). Writing creates the file,

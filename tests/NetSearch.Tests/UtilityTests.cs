@@ -12,7 +12,7 @@ using Xunit;
 
 namespace NetSearch.Tests
 {
-    // unitAll.cs / file.cs / script.cs の部品: 読み上げ、MCI再生、外部プログラム、ファイル、解析、ダウンロード
+    // unitAll.cs / file.cs / IniFile.cs の部品: 読み上げ、MCI再生、外部プログラム、ファイル、解析、ダウンロード
     public class UtilityTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "utility " + Path.GetRandomFileName());
