@@ -10,8 +10,7 @@ public class PythonMain {
             // The script's exit code becomes the process exit code; -1 signals a launcher failure.
             return IronPython.Runtime.Operations.PythonOps.InitializeModuleEx(System.Reflection.Assembly.LoadFile(path), "__main__", null, false, null);
         } catch (System.Exception ex) {
-            var exString = ex.Message;
-            System.Console.WriteLine("Error occurred: {0}", exString);
+            System.Console.WriteLine("Error occurred: {0}", ex.Message);
             return -1;
         }
     }
