@@ -69,8 +69,7 @@ public class Form1 : Form
 				{
 					// A non-numeric or out-of-range ListPos throws and is swallowed by the catch
 					// below, leaving the defaults in place.
-					int savedPos = int.Parse(posElement.Value);
-					listBox1.SelectedIndex = savedPos;
+					listBox1.SelectedIndex = int.Parse(posElement.Value);
 					// The saved folder is only applied when ListPos was read and set without
 					// error.
 					if (folderElement != null)
@@ -444,8 +443,7 @@ public class Form1 : Form
 			string path = Path.Combine(Application.StartupPath, "wav", file);
 			if (File.Exists(path))
 			{
-				SoundPlayer player = new SoundPlayer(path);
-				player.Play();
+				new SoundPlayer(path).Play();
 			}
 		}
 		catch
