@@ -320,8 +320,7 @@ namespace ScriptRegion
                 {
                     foreach (RegionBase item in result as List<RegionBase>)
                     {
-                        StorageWriter region_storage = new StorageWriter(new PropertiesWriter(), writer);
-                        item.ToXml(region_storage, parsingContext);
+                        item.ToXml(new StorageWriter(new PropertiesWriter(), writer), parsingContext);
                     }
                     return;
                 }
@@ -382,8 +381,7 @@ namespace ScriptRegion
             get { return base.Size; }
             set
             {
-                Size size = new Size(value.Width < 200 ? 200 : value.Width, value.Height < 40 ? 40 : value.Height);
-                base.Size = size;
+                base.Size = new Size(value.Width < 200 ? 200 : value.Width, value.Height < 40 ? 40 : value.Height);
             }
         }
 
@@ -438,8 +436,7 @@ namespace ScriptRegion
             runtime.LoadAssembly(executingAssembly);
             assemblies.ForEach(s =>
             {
-                var assembly = Assembly.LoadFile(s);
-                runtime.LoadAssembly(assembly);
+                runtime.LoadAssembly(Assembly.LoadFile(s));
             });
         }
 
@@ -464,8 +461,7 @@ namespace ScriptRegion
             ScriptSource source = engine.CreateScriptSourceFromString(text, SourceCodeKind.AutoDetect);
             ScriptScope scope = engine.CreateScope();
             scope.SetVariable("store", store);
-            var cc = source.Compile();
-            cc.Execute(scope);
+            source.Compile().Execute(scope);
         }
 
         public override void OnEvaluation(Store store)
