@@ -279,13 +279,13 @@ namespace ScriptRegion
                             {
                                 if (props.Select(p => p.Name).Contains(reader.Name))
                                 {
-                                    var info_2 = props.Find(p => p.Name == reader.Name);
-                                    var reference = path + "." + info_2.Name;
+                                    var childInfo = props.Find(p => p.Name == reader.Name);
+                                    var reference = path + "." + childInfo.Name;
                                     try
                                     {
                                         object value = this.GetPropValue(reference);
-                                        DeserializeProperty(reader, parsingContext, info_2, ref value, ref reference);
-                                        info_2.SetValue(result, value, null);
+                                        DeserializeProperty(reader, parsingContext, childInfo, ref value, ref reference);
+                                        childInfo.SetValue(result, value, null);
                                     }
                                     catch { }
                                 }
