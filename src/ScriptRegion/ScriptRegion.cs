@@ -301,9 +301,9 @@ namespace ScriptRegion
                 }
                 else 
                 {
-                    CultureInfo currentCulture = new CultureInfo("") { NumberFormat = { NumberDecimalSeparator = GlobalProfile.DecimalSymbolStandard.ToString() } };
+                    CultureInfo standardCulture = new CultureInfo("") { NumberFormat = { NumberDecimalSeparator = GlobalProfile.DecimalSymbolStandard.ToString() } };
                     TypeConverter converter = TypeDescriptor.GetConverter(type);
-                    result = converter.ConvertFromString(null, currentCulture, reader.ReadString());
+                    result = converter.ConvertFromString(null, standardCulture, reader.ReadString());
                 }
             }
         }
@@ -340,9 +340,9 @@ namespace ScriptRegion
                     return;
                 }
 
-                CultureInfo currentCulture = new CultureInfo("") { NumberFormat = { NumberDecimalSeparator = GlobalProfile.DecimalSymbolStandard.ToString() } };
+                CultureInfo standardCulture = new CultureInfo("") { NumberFormat = { NumberDecimalSeparator = GlobalProfile.DecimalSymbolStandard.ToString() } };
                 var converter = TypeDescriptor.GetConverter(type);
-                var value = converter.ConvertToString(null, currentCulture, result);
+                var value = converter.ConvertToString(null, standardCulture, result);
                 if (value != null) writer.WriteString(value);
 
                 return;
@@ -775,8 +775,8 @@ namespace ScriptRegion
             int nHeight = 200;
 
             //read properties first
-            CultureInfo currentCulture = new CultureInfo("") { NumberFormat = { NumberDecimalSeparator = GlobalProfile.DecimalSymbolStandard.ToString() } };
-            currentCulture.TextInfo.ListSeparator = GlobalProfile.ArgumentsSeparatorStandard.ToString();
+            CultureInfo standardCulture = new CultureInfo("") { NumberFormat = { NumberDecimalSeparator = GlobalProfile.DecimalSymbolStandard.ToString() } };
+            standardCulture.TextInfo.ListSeparator = GlobalProfile.ArgumentsSeparatorStandard.ToString();
             TypeConverter converter = TypeDescriptor.GetConverter(typeof(Language));
             NumberFormatInfo numberFormatInfo = new NumberFormatInfo() { NumberDecimalSeparator = GlobalProfile.DecimalSymbolStandard.ToString() };
 
@@ -799,7 +799,7 @@ namespace ScriptRegion
                 {
                     if (converter.IsValid(strLanguage))
                     {
-                        Textbox.Language = (Language)converter.ConvertFromString(null, currentCulture, strLanguage);
+                        Textbox.Language = (Language)converter.ConvertFromString(null, standardCulture, strLanguage);
                     }
                 }
             }
