@@ -946,7 +946,7 @@ class Execute
     // exeファイルを起動
     // =============================================================
     // ローカルパスを指定する場合
-    public static void process(string exePath, string param = "", int sw = 1, int sw2 = 0)
+    public static void process(string exePath, string param = "", int sw = 1, int waitForExit = 0)
     {
         ProcessStartInfo sInfo = new System.Diagnostics.ProcessStartInfo();
         // The path goes without quotes (callers may have quoted it); Mono cannot open a URL or a
@@ -988,7 +988,7 @@ class Execute
 
         //指定したアプリケーションを起動する。
         Process p = System.Diagnostics.Process.Start(sInfo);
-        if (sw2 == 1)
+        if (waitForExit == 1)
         {
             p?.WaitForExit();
         }
@@ -1003,11 +1003,11 @@ class Execute
 
     // =============================================================
     // アプリケーションを終了させる
-    public static void kill(string exePath)
+    public static void kill(string processName)
     {
         // Matches processes by name without the ".exe" extension or a folder, so a full path finds
         // nothing.
-        Process[] ps = Process.GetProcessesByName(exePath);
+        Process[] ps = Process.GetProcessesByName(processName);
         foreach (var p in ps)
         {
             if (p.HasExited == false)
@@ -1024,10 +1024,10 @@ class Execute
     // アプリが起動しているかを調べる
     // =============================================================
     // 戻り値は起動しているプロセスの数。起動していなければ0
-    public static int check(string exePath)
+    public static int check(string processName)
     {
         // プロセスの取得
-        Process[] ps = Process.GetProcessesByName(exePath);
+        Process[] ps = Process.GetProcessesByName(processName);
         // Uses the same name matching as kill, with no extension or folder.
         return ps.Length;
     }
