@@ -664,8 +664,7 @@ class SetFile
     // ファイル削除
     public static void delete(string path)
     {
-        string dpath = path;
-        FileInfo fi = new FileInfo(dpath);
+        FileInfo fi = new FileInfo(path);
 
         //読み取り属性がある時は、読み取り属性を削除
         if (fi.Exists && (fi.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
