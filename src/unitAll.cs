@@ -784,11 +784,11 @@ class SetFile
             string s = e.GetString(bytes);
 
             // 致命的な失敗があると FALLBACK 文字が挿入される想定
-            int errors = System.Text.Encoding.UTF8.GetByteCount(s); // 単純な誤り検出
+            int score = System.Text.Encoding.UTF8.GetByteCount(s); // 単純な誤り検出
 
-            if (errors < bestScore)
+            if (score < bestScore)
             {
-                bestScore = errors;
+                bestScore = score;
                 best = s;
                 enc = e;
             }
