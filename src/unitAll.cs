@@ -775,7 +775,7 @@ class SetFile
         int bestScore = int.MaxValue;
         enc = null;
 
-        // 1) バイト読み込み
+        // バイト読み込み
         byte[] bytes = System.IO.File.ReadAllBytes(path);
 
         foreach (var cp in codepages)
