@@ -308,8 +308,8 @@ class Kaiseki
         string[] lines = str.Split(new string[] { "\r\n" }, StringSplitOptions.None);
         string[] strtag = tags.Split(new string[] { "@@" }, StringSplitOptions.None);
 
-        int a = 0;
-        int b = 0;
+        int openCount = 0;
+        int closeCount = 0;
         for (int i = 0; i < lines.Length; i++)
         {
 
@@ -317,33 +317,33 @@ class Kaiseki
             // as separate entries.
             if (lines[i].Contains(strtag[0]) && lines[i].Contains(strtag[1]))
             {
-                a = 0;
-                b = 0;
-                System.Text.StringBuilder strb2 = new System.Text.StringBuilder();
-                // Depth is counted per line, not per tag. For "<div", "<div", "</div", "</div", a
-                // and b go 1/0, 2/0, 2/1, 2/2, and the loop stops at the fourth line. A line
-                // containing both open and close counts both, so a one-line element ends right
-                // away.
+                openCount = 0;
+                closeCount = 0;
+                System.Text.StringBuilder block = new System.Text.StringBuilder();
+                // Depth is counted per line, not per tag. For "<div", "<div", "</div", "</div",
+                // openCount and closeCount go 1/0, 2/0, 2/1, 2/2, and the loop stops at the fourth
+                // line. A line containing both open and close counts both, so a one-line element
+                // ends right away.
                 for (int z = i; z < lines.Length; z++)
                 {
                     if (lines[z].Contains(strtag[0]))
                     {
-                        a = a + 1;
+                        openCount = openCount + 1;
                     }
                     if (lines[z].Contains(strtag[2]))
                     {
-                        b = b + 1;
+                        closeCount = closeCount + 1;
                     }
-                    strb2.Append(lines[z]);
+                    block.Append(lines[z]);
                     // If the counts never become equal, the block runs to the last line.
-                    if (a == b)
+                    if (openCount == closeCount)
                     {
                         break;
                     }
                 }
                 // Blocks are split on "\r\n" below, so that break is written here (AppendLine writes
                 // "\n" under Mono on Linux).
-                strb.Append(strb2.ToString() + "\r\n");
+                strb.Append(block.ToString() + "\r\n");
             }
         }
         // TrimEnd removes the final newline so Split does not add an empty last entry. With no
@@ -375,39 +375,39 @@ class Kaiseki
         string[] lines = str.Split(new string[] { "\r\n" }, StringSplitOptions.None);
         string[] strtag = tags.Split(new string[] { "@@" }, StringSplitOptions.None);
 
-        int a = 0;
-        int b = 0;
+        int openCount = 0;
+        int closeCount = 0;
         for (int i = 0; i < lines.Length; i++)
         {
 
             if (lines[i].Contains(strtag[0]) && lines[i].Contains(strtag[1]))
             {
-                a = 0;
-                b = 0;
-                System.Text.StringBuilder strb2 = new System.Text.StringBuilder();
+                openCount = 0;
+                closeCount = 0;
+                System.Text.StringBuilder block = new System.Text.StringBuilder();
                 for (int z = i; z < lines.Length; z++)
                 {
                     if (lines[z].Contains(strtag[0]))
                     {
-                        a = a + 1;
+                        openCount = openCount + 1;
                     }
                     if (lines[z].Contains(strtag[2]))
                     {
-                        b = b + 1;
+                        closeCount = closeCount + 1;
                     }
                     // Lines inside a block keep their CRLF breaks here, unlike GetTags, so a block
                     // stays multi-line.
                     if (z > i)
                     {
-                        strb2.Append("\r\n");
+                        block.Append("\r\n");
                     }
-                    strb2.Append(lines[z]);
-                    if (a == b)
+                    block.Append(lines[z]);
+                    if (openCount == closeCount)
                     {
                         break;
                     }
                 }
-                strb.AppendLine(strb2.ToString());
+                strb.AppendLine(block.ToString());
             }
         }
         string str2 = strb.ToString().TrimEnd();
@@ -429,8 +429,8 @@ class Kaiseki
         return str2;
     }
     /// <summary>
-    /// num is the zero-based index of the start line to extract. c counts every start line, so a
-    /// later start line does not match again.
+    /// num is the zero-based index of the start line to extract. matchIndex counts every start
+    /// line, so a later start line does not match again.
     /// </summary>
     public static string GetTag(string str, string tags, int num = 0)
     {
@@ -440,35 +440,35 @@ class Kaiseki
         string[] lines = str.Split(new string[] { "\r\n" }, StringSplitOptions.None);
         string[] strtag = tags.Split(new string[] { "@@" }, StringSplitOptions.None);
 
-        int a = 0;
-        int b = 0;
-        int c = 0;
+        int openCount = 0;
+        int closeCount = 0;
+        int matchIndex = 0;
         for (int i = 0; i < lines.Length; i++)
         {
             if (lines[i].Contains(strtag[0]) && lines[i].Contains(strtag[1]))
             {
                 // Earlier matches are skipped without walking their blocks, so a nested start line
                 // is still counted by its own index.
-                if (num != c)
+                if (num != matchIndex)
                 {
-                    c = c + 1;
+                    matchIndex = matchIndex + 1;
                     continue;
                 }
-                c = c + 1;
-                a = 0;
-                b = 0;
+                matchIndex = matchIndex + 1;
+                openCount = 0;
+                closeCount = 0;
                 for (int z = i; z < lines.Length; z++)
                 {
                     if (lines[z].Contains(strtag[0]))
                     {
-                        a = a + 1;
+                        openCount = openCount + 1;
                     }
                     if (lines[z].Contains(strtag[2]))
                     {
-                        b = b + 1;
+                        closeCount = closeCount + 1;
                     }
                     strb.AppendLine(lines[z]);
-                    if (a == b)
+                    if (openCount == closeCount)
                     {
                         break;
                     }
@@ -489,27 +489,27 @@ class Kaiseki
         string[] lines = str.Split(new string[] { "\r\n" }, StringSplitOptions.None);
         string[] strtag = tags.Split(new string[] { "@@" }, StringSplitOptions.None);
 
-        int a = 0;
-        int b = 0;
+        int openCount = 0;
+        int closeCount = 0;
         int count = 0;
         for (int i = 0; i < lines.Length; i++)
         {
             if (lines[i].Contains(strtag[0]) && lines[i].Contains(strtag[1]))
             {
                 count++;
-                a = 0;
-                b = 0;
+                openCount = 0;
+                closeCount = 0;
                 for (int z = i; z < lines.Length; z++)
                 {
                     if (lines[z].Contains(strtag[0]))
                     {
-                        a = a + 1;
+                        openCount = openCount + 1;
                     }
                     if (lines[z].Contains(strtag[2]))
                     {
-                        b = b + 1;
+                        closeCount = closeCount + 1;
                     }
-                    if (a == b)
+                    if (openCount == closeCount)
                     {
                         break;
                     }
