@@ -191,9 +191,7 @@ public static class WebDownload
         string tempFileName = Program.folder + "\\tmp.html";
         Marshal.ThrowExceptionForHR(URLDownloadToFile(null, url, tempFileName, 0, null));
 
-        string content = SetFile.ReadTextFile(tempFileName);
-
-        return content;
+        return SetFile.ReadTextFile(tempFileName);
     }
     /// <summary>
     /// The file is saved relative to the current directory, not Program.folder, so the target
@@ -201,8 +199,7 @@ public static class WebDownload
     /// </summary>
     public static void getFile(string url,string filename)
     {
-        string currentDirectory = Directory.GetCurrentDirectory();
-        string path = currentDirectory + "\\" + filename;
+        string path = Directory.GetCurrentDirectory() + "\\" + filename;
         Marshal.ThrowExceptionForHR(URLDownloadToFile(null, url, path, 0, null));
     }
     /// <summary>
@@ -214,8 +211,7 @@ public static class WebDownload
         using (var stream = await client.OpenReadTaskAsync(url))
         using (var reader = new System.IO.StreamReader(stream, Encoding.GetEncoding(chacode), true))
         {
-            string result = await reader.ReadToEndAsync();
-            return result;
+            return await reader.ReadToEndAsync();
         }
     }
     public static string html(string URL, string chacode = "UTF-8", int num = 0)
@@ -348,9 +344,7 @@ class Kaiseki
         }
         // TrimEnd removes the final newline so Split does not add an empty last entry. With no
         // matches the result is one empty string, not an empty array.
-        string str2 = strb.ToString().TrimEnd();
-        string[] lines2 = str2.Split(new string[] { "\r\n" }, StringSplitOptions.None);
-        return lines2;
+        return strb.ToString().TrimEnd().Split(new string[] { "\r\n" }, StringSplitOptions.None);
     }
     /// <summary>
     /// mat is used as a regular expression, not literal text.
@@ -410,9 +404,8 @@ class Kaiseki
                 strb.AppendLine(block.ToString());
             }
         }
-        string str2 = strb.ToString().TrimEnd();
 
-        return str2;
+        return strb.ToString().TrimEnd();
     }
     /// <summary>
     /// Puts one match per line, with the trailing newline trimmed.
@@ -425,8 +418,7 @@ class Kaiseki
         {
             strb.AppendLine(tagM.Value);
         }
-        string str2 = strb.ToString().TrimEnd();
-        return str2;
+        return strb.ToString().TrimEnd();
     }
     /// <summary>
     /// num is the zero-based index of the start line to extract. matchIndex counts every start
@@ -475,8 +467,7 @@ class Kaiseki
                 }
             }
         }
-        string str2 = strb.ToString().TrimEnd();
-        return str2;
+        return strb.ToString().TrimEnd();
     }
 
     /// <summary>
@@ -557,8 +548,7 @@ class Kaiseki
     /// </summary>
     public static string GetMatch(string str, string mat)
     {
-        System.Text.RegularExpressions.Match tagM = System.Text.RegularExpressions.Regex.Match(str, mat);
-        return tagM.Value;
+        return System.Text.RegularExpressions.Regex.Match(str, mat).Value;
     }
 
     public static string GetReplace(string str, string mat, string rep)
