@@ -18,7 +18,7 @@ public class Downloader
   string szFileName, uint dwReserved, string lpfnCB);
 
     // HTMLを取得する非同期メソッド
-    public static async Task<string> GetHtmlAsync(string URL,string charset="UTF-8",int num=0)
+    public static async Task<string> GetHtmlAsync(string URL,string charset="UTF-8",int format=0)
     {
         // 一時ファイル名を生成する
         string tempFileName = Program.folder + "\\tmp.html";
@@ -38,7 +38,7 @@ public class Downloader
                 // All CR and LF are removed first, so after formatting the only line breaks are
                 // the ones put in at tag edges.
                 string str = content.Replace("\r", "").Replace("\n", "");
-                if (num > 0)
+                if (format > 0)
                 {
                     // Whitespace between two tags is dropped. The break put in here is doubled by
                     // the next step, and the extra blank line is removed by the "^[\r\n]+" pass.
@@ -83,7 +83,7 @@ public class Downloader
         public const System.Net.SecurityProtocolType Tls13 = (System.Net.SecurityProtocolType)0x00003C00;
         public const System.Net.SecurityProtocolType SystemDefault = (System.Net.SecurityProtocolType)0;
     }
-    public static async Task<string> HtmlAsync(string url, string charset = "UTF-8", int num = 0)
+    public static async Task<string> HtmlAsync(string url, string charset = "UTF-8", int format = 0)
     {
         try
         {
@@ -110,7 +110,7 @@ public class Downloader
                         string str = await reader.ReadToEndAsync();
 
                         str = str.Replace("\r", "").Replace("\n", "");
-                        if (num > 0)
+                        if (format > 0)
                         {
                             str = System.Text.RegularExpressions.Regex.Replace(str, "(>[ ]+?<)", ">\r\n<");
                             str = System.Text.RegularExpressions.Regex.Replace(str, "<", "\r\n<");
@@ -154,7 +154,7 @@ public static class WebDownload
     /// Same formatting as Downloader, but whitespace between tags is simply dropped, and the temp
     /// file is deleted after reading.
     /// </summary>
-    public static string GetHtml(string url, string chacode = "UTF-8", int num = 0)
+    public static string GetHtml(string url, string chacode = "UTF-8", int format = 0)
     {
         string tempFileName = Program.folder+"\\tmp.html";
         Marshal.ThrowExceptionForHR(URLDownloadToFile(null, url, tempFileName, 0, null));
@@ -165,7 +165,7 @@ public static class WebDownload
         System.IO.File.Delete(tempFileName);
 
         string str = content.Replace("\r", "").Replace("\n", "");
-        if (num > 0)
+        if (format > 0)
         {
             str = System.Text.RegularExpressions.Regex.Replace(str, "(>[ ]+?<)", "><");
             str = System.Text.RegularExpressions.Regex.Replace(str, "<", "\r\n<");
@@ -186,7 +186,7 @@ public static class WebDownload
     /// <summary>
     /// Returns the raw file contents with no line or entity processing.
     /// </summary>
-    public static string GetHtml2(string url, string chacode = "UTF-8", int num = 0)
+    public static string GetHtml2(string url, string chacode = "UTF-8", int format = 0)
     {
         string tempFileName = Program.folder + "\\tmp.html";
         Marshal.ThrowExceptionForHR(URLDownloadToFile(null, url, tempFileName, 0, null));
@@ -214,7 +214,7 @@ public static class WebDownload
             return await reader.ReadToEndAsync();
         }
     }
-    public static string html(string URL, string chacode = "UTF-8", int num = 0)
+    public static string html(string URL, string chacode = "UTF-8", int format = 0)
     {
         System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls
             | System.Net.SecurityProtocolType.Tls11
@@ -230,7 +230,7 @@ public static class WebDownload
         stream.Close();
 
         str = str.Replace("\r", "").Replace("\n", "");
-        if (num > 0)
+        if (format > 0)
         {
             str = System.Text.RegularExpressions.Regex.Replace(str, "(>[ ]+?<)", "><");
             str = System.Text.RegularExpressions.Regex.Replace(str, "<", "\r\n<");
@@ -249,10 +249,10 @@ public static class WebDownload
         return str;
     }
     /// <summary>
-    /// Unlike the other getters, num defaults to 1, so line splitting and entity decoding are on
+    /// Unlike the other getters, format defaults to 1, so line splitting and entity decoding are on
     /// unless the caller passes 0.
     /// </summary>
-    public static string get(string URL, string chacode = "UTF-8",int num=1)
+    public static string get(string URL, string chacode = "UTF-8",int format=1)
     {
         System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls
             | System.Net.SecurityProtocolType.Tls11
@@ -270,7 +270,7 @@ public static class WebDownload
         string str = enc.GetString(results);
 
         str = str.Replace("\r", "").Replace("\n", "");
-        if (num > 0)
+        if (format > 0)
         {
             str = System.Text.RegularExpressions.Regex.Replace(str, "(>[ ]+?<)", "><");
             str = System.Text.RegularExpressions.Regex.Replace(str, "<", "\r\n<");
