@@ -141,12 +141,11 @@ class Area1 : Form
         Enabled = true;
         userClosingFlag = true;     // 戻った画面は閉じるボタンで閉じられる
     }
-    public void insertHistory(string _str)
+    public void insertHistory(string keyword)
     {
-        string str = _str;
         // SetData.Num is the 1-based history number, so the slot is Num - 1. Cursor 1 puts the
         // caret at the end of the text, otherwise at the start.
-        tb[SetData.Num - 1].Text = str;
+        tb[SetData.Num - 1].Text = keyword;
         if (SetData.Cursor == 1)
         {
             tb[SetData.Num - 1].Select(tb[SetData.Num - 1].Text.Length, 0);

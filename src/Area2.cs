@@ -181,13 +181,12 @@ class Area2 : Form
 		Enabled = true;
 	}
 	// 選択履歴を挿入
-	public void insertHistory(string _str)
+	public void insertHistory(string keyword)
 	{
-		string str = _str;
 
 		// SetData.Num is one-based, set by history() from the text box name before the dialog
 		// opened.
-		tb[SetData.Num-1].Text = str;
+		tb[SetData.Num-1].Text = keyword;
 		// Cursor 1 puts the caret at the end of the inserted text. Any other value puts it at the
 		// start.
 		if (SetData.Cursor == 1)
