@@ -96,10 +96,10 @@ class Area1 : Form
 
         if (e.KeyCode == Keys.Down)
         {
-            Control ct = this.ActiveControl;
+            Control c = this.ActiveControl;
             // The down arrow opens history only when focus is in a single-line text field, whose
             // name contains "tb".
-            if (ct.Name.IndexOf("tb") == -1)
+            if (c.Name.IndexOf("tb") == -1)
             {
                 return;
             }
@@ -124,10 +124,10 @@ class Area1 : Form
     }
     private void history()
     {
-        Control ct = this.ActiveControl;
+        Control c = this.ActiveControl;
         // Field names are "tb" + slot, so "tb2" gives history key number 3. History keys are
         // 1-based.
-        SetData.Num = int.Parse(ct.Name.Substring(2)) + 1;
+        SetData.Num = int.Parse(c.Name.Substring(2)) + 1;
         // With no saved history the down arrow does nothing.
         if (ini["history" + SetData.Num, "1"] == "")
         {

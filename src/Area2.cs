@@ -167,8 +167,8 @@ class Area2 : Form
 	// 入力履歴
 	private void history()
 	{
-		Control s = this.ActiveControl;
-		SetData.Num = int.Parse(s.Name.Substring(2)) + 1;
+		Control c = this.ActiveControl;
+		SetData.Num = int.Parse(c.Name.Substring(2)) + 1;
 
 		string aa = ini["history" + SetData.Num, "1"];
 		if (aa == "") { return; }
