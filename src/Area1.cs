@@ -14,7 +14,7 @@ class Area1 : Form
     int cts;
     int cl;
     int cx;
-    int areaSw;
+    int copyOnly;
     Label[] tl = new Label[10];
     TextBox[] tb = new TextBox[10];
     Label[] tls = new Label[5];
@@ -68,27 +68,27 @@ class Area1 : Form
         // and copy it to the clipboard.
         if (e.Control && e.Shift && e.KeyCode == Keys.Enter)
         {
-            areaSw = 1;
+            copyOnly = 1;
             conclude();
-            areaSw = 0;
+            copyOnly = 0;
             Clipboard.SetText(SetData.Param);
             e.Handled = true;
             return;
         }
         if (e.Shift && e.KeyCode == Keys.Enter)
         {
-            areaSw = 1;
+            copyOnly = 1;
             conclude();
-            areaSw = 0;
+            copyOnly = 0;
             Clipboard.SetText(SetData.Param);
             e.Handled = true;
             return;
         }
         if (e.Control && e.KeyCode == Keys.Enter)
         {
-            areaSw = 1;
+            copyOnly = 1;
             conclude();
-            areaSw = 0;
+            copyOnly = 0;
             Clipboard.SetText(SetData.Param);
             e.Handled = true;
             return;
@@ -548,9 +548,9 @@ class Area1 : Form
             param = prm + param;
             SetData.Param1 = param;
             SetData.Param = SetData.Param1;
-            // areaSw is 1 only while a key shortcut builds the address for the clipboard. It
+            // copyOnly is 1 only while a key shortcut builds the address for the clipboard. It
             // returns here so the form neither closes nor moves on.
-            if (areaSw == 1)
+            if (copyOnly == 1)
             {
                 return;
             }

@@ -35,7 +35,7 @@ class Area2 : Form
 	private int		cts;
 	private int		cl;
 	private int		cx;
-	private int		areaSw;
+	private int		copyOnly;
 	private IniFile         ini;
 	private bool		userClosingFlag = true;
 
@@ -84,11 +84,11 @@ class Area2 : Form
 		// パラメータをクリップボードへコピー
 		if (e.Control && e.Shift && e.KeyCode == Keys.Return)
 		{
-			// areaSw set to 1 makes conclude build the query and stop before it moves to another
+			// copyOnly set to 1 makes conclude build the query and stop before it moves to another
 			// screen. It is reset so that a later button click does navigate.
-			areaSw = 1;
+			copyOnly = 1;
 			conclude();
-			areaSw = 0;
+			copyOnly = 0;
 			Clipboard.SetText(SetData.Param);
 			e.Handled = true;
 			return;
@@ -96,9 +96,9 @@ class Area2 : Form
 		// パラメータをクリップボードへコピー
 		if (e.Shift && e.KeyCode == Keys.Return)
 		{
-			areaSw = 1;
+			copyOnly = 1;
 			conclude();
-			areaSw = 0;
+			copyOnly = 0;
 			Clipboard.SetText(SetData.Param);
 			e.Handled = true;
 			return;
@@ -106,9 +106,9 @@ class Area2 : Form
 		// パラメータをクリップボードへコピー
 		if (e.Control && e.KeyCode == Keys.Return)
 		{
-			areaSw = 1;
+			copyOnly = 1;
 			conclude();
-			areaSw = 0;
+			copyOnly = 0;
 			Clipboard.SetText(SetData.Param);
 			e.Handled = true;
 			return;
@@ -543,7 +543,7 @@ class Area2 : Form
 		SetData.Param = SetData.Param1 + SetData.Param2;
 
 		// 以降、どの画面でも変わらない分
-		if (areaSw == 1) { return; }
+		if (copyOnly == 1) { return; }
 
 		// A "search" submit returns to the first screen. Any other submit goes on to the next
 		// screen.
