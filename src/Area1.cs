@@ -376,18 +376,18 @@ class Area1 : Form
     /// </summary>
     private void setup()
     {
-        string ini = SetFile.ReadTextFile(SetData.Source);
-        string[] lines = ini.Split('[');
-        string str = "";
+        string text = SetFile.ReadTextFile(SetData.Source);
+        string[] lines = text.Split('[');
+        string section = "";
         foreach (string s in lines)
         {
             if (s.IndexOf("area1") >= 0)
             {
-                str = s;
+                section = s;
             }
         }
-        str = str.TrimEnd();
-        lines = str.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
+        section = section.TrimEnd();
+        lines = section.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
         // iniList holds 20 slots, so at most 19 entries fit. Each control array caps its type at
         // 10, or 5 for texts.
         cc = 1;
@@ -405,13 +405,13 @@ class Area1 : Form
                 continue;
             }
 
-            // Strips the "N=" prefix. For "3=text;Word;q=", a is 2 and the remainder is
+            // Strips the "N=" prefix. For "3=text;Word;q=", start is 2 and the remainder is
             // "text;Word;q=".
-            int a = (cc.ToString() + "=").Length;
-            int b = s.Length - a;
-            ini = s.Substring(a, b);
-            iniList[cc] = ini;
-            string[] list = ini.Split(';');
+            int start = (cc.ToString() + "=").Length;
+            int length = s.Length - start;
+            text = s.Substring(start, length);
+            iniList[cc] = text;
+            string[] list = text.Split(';');
             if (list[0] == "text")
             {
                 textbox();
