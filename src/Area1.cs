@@ -232,13 +232,13 @@ class Area1 : Form
         {
             list[4] = (list[4]).TrimEnd();
             int num = list[4].Split(',').Length;
-            string str1 = "";
+            string years = "";
             for (int i = 0; i < num; i++)
             {
-                str1 = str1 + (now.Year + i) + ':' + (now.Year + i) + "年,";
+                years = years + (now.Year + i) + ':' + (now.Year + i) + "年,";
             }
-            str1 = str1.TrimEnd(',');
-            list[4] = str1;
+            years = years.TrimEnd(',');
+            list[4] = years;
             iniList[cc] = String.Join(";", list);
         }
         // Month, day and hour lists ignore the configured default and preselect the current one.
@@ -256,17 +256,17 @@ class Area1 : Form
         {
             list[3] = now.Hour.ToString();
         }
-        string[] s = list[4].Split(',');
+        string[] items = list[4].Split(',');
         lb[cl].BeginUpdate();
-        for (int j = 0; j < s.Length; j++)
+        for (int j = 0; j < items.Length; j++)
         {
             // Empty items such as those from a trailing comma are skipped.
-            if (s[j] == "")
+            if (items[j] == "")
             {
                 continue;
             }
-            string[] r = s[j].Split(':');
-            lb[cl].Items.Add(r[1]);
+            string[] pair = items[j].Split(':');
+            lb[cl].Items.Add(pair[1]);
         }
         lb[cl].EndUpdate();
         // list[3] is the index to preselect and must fall within the item count.
@@ -446,7 +446,7 @@ class Area1 : Form
         // The source/code value names the text encoding used to URL-encode text fields.
         // Encoding.GetEncoding throws if the name is unknown.
         string code = ini["source", "code"];
-        Encoding en = Encoding.GetEncoding(code);
+        Encoding encoding = Encoding.GetEncoding(code);
         cc = 1;
         foreach (string s in iniList)
         {
@@ -472,7 +472,7 @@ class Area1 : Form
                     // Keyword history for this field: an empty text is not recorded. Existing
                     // keywords are read in order until the first blank, up to 10.
                     string save = "";
-                    int sw = 0;
+                    int found = 0;
                     for (int i = 0; i < 10; i++)
                     {
                         string keyword = ini["history" + (cnt[cc] + 1), (i + 1).ToString()];
@@ -482,29 +482,29 @@ class Area1 : Form
                         }
                         if (keyword == text)
                         {
-                            sw = 1;
+                            found = 1;
                         }
                         save = save + keyword + "\r\n";
                     }
                     // A new keyword goes in front and the older ones shift down one key. Only the
                     // first 10 are written, so the oldest drops off. A keyword already in the list
                     // leaves the order as it is.
-                    if (sw == 0)
+                    if (found == 0)
                     {
                         save = text + "\r\n" + save;
                         save = save.TrimEnd();
-                        string[] ls = save.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
-                        for (int i = 0; i < ls.Length; i++)
+                        string[] keywords = save.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
+                        for (int i = 0; i < keywords.Length; i++)
                         {
                             if (i == 10)
                             {
                                 break;
                             }
-                            ini["history" + (cnt[cc] + 1), (i + 1).ToString()] = ls[i];
+                            ini["history" + (cnt[cc] + 1), (i + 1).ToString()] = keywords[i];
                         }
                     }
                 }
-                text = HttpUtility.UrlEncode(text, en);
+                text = HttpUtility.UrlEncode(text, encoding);
                 // A three-part text entry appends prefix+value. A longer one repeats the value
                 // after list[3], e.g. "q=" + v + "&r=" + v.
                 if (list.Length == 3)
@@ -519,11 +519,11 @@ class Area1 : Form
             if (list[0] == "select" || list[0] == "radio")
             {
                 int ind = lb[cnt[cc]].SelectedIndex;
-                string[] s1 = list[4].Split(',');
-                // s1[ind] must exist, so the listbox items must map one to one onto the comma
+                string[] items = list[4].Split(',');
+                // items[ind] must exist, so the listbox items must map one to one onto the comma
                 // list. The part before ':' is the value sent, the part after is what is shown.
-                string[] s2 = s1[ind].Split(':');
-                param = param + list[2] + s2[0];
+                string[] pair = items[ind].Split(':');
+                param = param + list[2] + pair[0];
             }
             if (list[0] == "checkbox")
             {
