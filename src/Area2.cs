@@ -288,9 +288,9 @@ class Area2 : Form
 			// the current year onward, e.g. three items in 2024 become
 			// "2024:2024年,2025:2025年,2026:2026年".
 			sp[4] = sp[4].TrimEnd();
-			int bb = sp[4].Split(new char[] {','}).Length;
+			int count = sp[4].Split(new char[] {','}).Length;
 			string ys = "";
-			for (int i = 0; i < bb; i++)
+			for (int i = 0; i < count; i++)
 			{
 				ys = ys + (dt.Year+i) + ":" + (dt.Year + i) + "年,";
 			}
@@ -307,16 +307,16 @@ class Area2 : Form
 		// 時
 		if (sp[1] == "時") { sp[3] = dt.Hour.ToString(); }
 
-		string[] dp = sp[4].Split(new char[] { ',' });
+		string[] items = sp[4].Split(new char[] { ',' });
 		
 		lb[cl].BeginUpdate();
-		for (int j = 0; j < dp.Length; j++)
+		for (int j = 0; j < items.Length; j++)
 		{
 			// Skips empty items, e.g. from a trailing comma. sp[3] must still be a valid index
 			// into the remaining items.
-			if (dp[j] == "") { continue; }
-			string[] rr = dp[j].Split(new char[] { ':' });
-			lb[cl].Items.Add(rr[1]);
+			if (items[j] == "") { continue; }
+			string[] pair = items[j].Split(new char[] { ':' });
+			lb[cl].Items.Add(pair[1]);
 		}
 		lb[cl].EndUpdate();
 		lb[cl].SetSelected(int.Parse(sp[3]), true);
@@ -406,44 +406,44 @@ class Area2 : Form
 
 	private void setup()
 	{
-		string tStr = SetFile.ReadTextFile(SetData.Source);
+		string text = SetFile.ReadTextFile(SetData.Source);
 
 		// The file is cut at each '['. The last piece that contains "area2" becomes this form's
 		// section.
-		string[] st = tStr.Split(new char[] { '[' });
+		string[] lines = text.Split(new char[] { '[' });
 
 		// sourceからareaを検索
-		string su = "";
-		foreach (string ss in st)
+		string section = "";
+		foreach (string s in lines)
 		{
-			if (ss.IndexOf("area2") >= 0)
+			if (s.IndexOf("area2") >= 0)
 			{
-				su = ss;
+				section = s;
 			}
 		}
 
-		su = su.TrimEnd();
-		st = su.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
+		section = section.TrimEnd();
+		lines = section.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
 
 		// Entries start at 1. iniList[0] stays null.
 		cc = 1;
 		// 配列をiniListにインポートしたのち、inputタグ処理
-		foreach (string ss in st)
+		foreach (string s in lines)
 		{
-			if (ss == "") { continue; }
+			if (s == "") { continue; }
 			// Entries must be numbered 1, 2, 3… in order. A line whose number is missing or out of
 			// sequence is skipped, and so is every numbered entry after the gap.
-			if (ss.IndexOf(cc.ToString() + "=") < 0) { continue; }
+			if (s.IndexOf(cc.ToString() + "=") < 0) { continue; }
 
 			// Takes everything after "N=", e.g. "3=text;..." gives "text;...".
-			int i = (cc.ToString() + "=").Length;
-			int n = ss.Length - i;
+			int start = (cc.ToString() + "=").Length;
+			int length = s.Length - start;
 
-			tStr = ss.Substring(i,n);
+			text = s.Substring(start,length);
 
-			iniList[cc] = tStr;
+			iniList[cc] = text;
 
-			string[] sp = tStr.Split(new char[] {';'});
+			string[] sp = text.Split(new char[] {';'});
 
 			if (sp[0] == "text") { textbox(); }
 			if (sp[0] == "select" || sp[0] == "radio") { listbox(); }
@@ -456,16 +456,16 @@ class Area2 : Form
 	private void conclude()
 	{
 		param = "";
-		string tpmp = ini["source", "code"];
-		Encoding sjis = Encoding.GetEncoding(tpmp);
+		string code = ini["source", "code"];
+		Encoding encoding = Encoding.GetEncoding(code);
 
 		cc = 1;
 
 		// Walks the entries by counter cc in step with the foreach. The loop stops at the submit
 		// entry, and param keeps the order of the file.
-		foreach (string ss in iniList)	// iniListから取得
+		foreach (string s in iniList)	// iniListから取得
 		{
-			if (string.IsNullOrEmpty(ss)) { continue; }
+			if (string.IsNullOrEmpty(s)) { continue; }
 			string[] sp = iniList[cc].Split(new char[] {';'});		// ini-list
 			if (sp[0] == "submit")
 			{
@@ -475,55 +475,55 @@ class Area2 : Form
 			if (sp[0] == "text")
 			{
 				// ／＼textの場合／＼-------------------------------------
-				string yy = tb[cnt[cc]].Text;
+				string text = tb[cnt[cc]].Text;
 
-				if (yy != "")
+				if (text != "")
 				{
 					//------------------------------------------//
 					// 同じ内容がhistoryにあった場合、削除する
 					//------------------------------------------//
-					string tt = "";
-					// j becomes 1 when the entered text is already in this field's history. The
+					string save = "";
+					// found becomes 1 when the entered text is already in this field's history. The
 					// history then stays unchanged.
-					int j = 0;
+					int found = 0;
 					for (int i = 0; i < 10; i++)
 					{
-						string mm = ini["history" + (cnt[cc]+1), (i + 1).ToString()];
+						string keyword = ini["history" + (cnt[cc]+1), (i + 1).ToString()];
 
-						if (mm == "") { break; }
-						if(mm == yy) { j = 1; }
-						tt = tt + mm + "\r\n";
+						if (keyword == "") { break; }
+						if(keyword == text) { found = 1; }
+						save = save + keyword + "\r\n";
 					}
 					//------------------------------------------//
 					// マッチしなければ・・・
 					//------------------------------------------//
-					if (j == 0)
+					if (found == 0)
 					{
 						// A new entry goes to the front, and only the ten newest are kept, since
 						// slot 11 is never written.
-						tt = yy + "\r\n" + tt;
-						tt = tt.TrimEnd();
-						string[] t1 = tt.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
-						for (int i = 0; i < t1.Length; i++)
+						save = text + "\r\n" + save;
+						save = save.TrimEnd();
+						string[] keywords = save.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
+						for (int i = 0; i < keywords.Length; i++)
 						{
 							if (i == 10) { break; }
-							ini["history" + (cnt[cc]+1), (i + 1).ToString()] = t1[i];
+							ini["history" + (cnt[cc]+1), (i + 1).ToString()] = keywords[i];
 						}
 					}
 				}
 				// Encoded in the charset named by [source] code. A field with a fourth part puts
 				// the same value in two parameters.
-				yy = HttpUtility.UrlEncode(yy, sjis);
-				if (sp.Length == 3) { param += sp[2] + yy; }
-				else { param += sp[2] + yy + sp[3] + yy; }
+				text = HttpUtility.UrlEncode(text, encoding);
+				if (sp.Length == 3) { param += sp[2] + text; }
+				else { param += sp[2] + text + sp[3] + text; }
 			}
 			if (sp[0] == "select" || sp[0] == "radio")
 			{
 				int i = lb[cnt[cc]].SelectedIndex;
-				string[] dd = sp[4].Split(new char[]{','});
+				string[] items = sp[4].Split(new char[]{','});
 				// The value before ':' is sent, not the displayed text.
-				string[] zz = dd[i].Split(new char[] {':'});
-				param += sp[2] + zz[0];
+				string[] pair = items[i].Split(new char[] {':'});
+				param += sp[2] + pair[0];
 			}
 			if (sp[0] == "checkbox")
 			{
