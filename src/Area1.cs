@@ -544,8 +544,7 @@ class Area1 : Form
         }
 
         {
-            string prm = ini["result1", "URL"];
-            param = prm + param;
+            param = ini["result1", "URL"] + param;
             SetData.Param1 = param;
             SetData.Param = SetData.Param1;
             // copyOnly is 1 only while a key shortcut builds the address for the clipboard. It

@@ -132,14 +132,12 @@ class Area2 : Form
 			// Text box names are "tb" plus a zero-based index, so "tb0" maps to history key
 			// "history1".
 			SetData.Num = int.Parse(c.Name.Substring(2))+1;
-			string aa = ini["history"+SetData.Num,"1"];
-			if (aa == "") { return; }
+			if (ini["history"+SetData.Num,"1"] == "") { return; }
 			// Clears at most ten history slots and stops at the first empty one, because history
 			// is stored without gaps.
 			for (int i = 1; i < 11; i++)
 			{
-				string dd = ini["history" + SetData.Num, i.ToString()];
-				if (dd == "") { break; }
+				if (ini["history" + SetData.Num, i.ToString()] == "") { break; }
 				ini["history" + SetData.Num, i.ToString()] = "";
 			}
 		}
@@ -170,8 +168,7 @@ class Area2 : Form
 		Control c = this.ActiveControl;
 		SetData.Num = int.Parse(c.Name.Substring(2)) + 1;
 
-		string aa = ini["history" + SetData.Num, "1"];
-		if (aa == "") { return; }
+		if (ini["history" + SetData.Num, "1"] == "") { return; }
 
 		// The history dialog calls Show on this form again when it closes, so this form is only
 		// hidden here.
