@@ -669,10 +669,10 @@ class Area1History : Form
             return;
         }
         int n = lv.SelectedItems[0].Index;
-        string ve = lines[n];
+        string chosen = lines[n];
         // Blanking the chosen slot keeps it from appearing twice when the rest are added.
         lines[n] = "";
-        string save = ve + "\r\n";
+        string save = chosen + "\r\n";
         foreach (string s in lines)
         {
             if (s != "")
@@ -687,7 +687,7 @@ class Area1History : Form
             ini["history" + SetData.Num, (i + 1).ToString()] = lines[i];
         }
         userClosingFlag = false;
-        a1.insertHistory(ve);
+        a1.insertHistory(chosen);
         a1.Show();
         Close();
         Dispose();

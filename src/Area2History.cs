@@ -119,15 +119,15 @@ class Area2History : Form
 		if (lv.SelectedItems.Count == 0) { return; }
 		int i = lv.SelectedItems[0].Index;
 		// 該当項目は消す
-		string str = lines[i];
+		string chosen = lines[i];
 		// Moves the chosen entry to the front and keeps the order of the rest. Since the count
 		// stays the same, every slot that was filled gets written again.
 		lines[i] = "";
-		string all = str + "\r\n";
-		foreach(string ss in lines)
+		string all = chosen + "\r\n";
+		foreach(string s in lines)
 		{
-			if (ss == "") { continue; }
-			all = all + ss + "\r\n";
+			if (s == "") { continue; }
+			all = all + s + "\r\n";
 		}
 		all = all.TrimEnd();
 		lines = all.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
@@ -140,7 +140,7 @@ class Area2History : Form
 		// Cleared so that Close returns to Area2 instead of ending the application.
 		userClosingFlag = false;
 
-		a2.insertHistory(str);
+		a2.insertHistory(chosen);
 		a2.Show();
 		Close();
 		Dispose();
