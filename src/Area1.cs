@@ -136,8 +136,7 @@ class Area1 : Form
 
         userClosingFlag = false;
         this.Hide();
-        Area1History a2 = new Area1History(this);
-        a2.ShowDialog();
+        new Area1History(this).ShowDialog();
         Enabled = true;
         userClosingFlag = true;     // 戻った画面は閉じるボタンで閉じられる
     }
@@ -160,8 +159,7 @@ class Area1 : Form
     {
         userClosingFlag = false;
         this.Hide();
-        Area2 a2 = new Area2(this);
-        a2.ShowDialog();
+        new Area2(this).ShowDialog();
         Enabled = true;
         userClosingFlag = true;     // 戻った画面は閉じるボタンで閉じられる
     }

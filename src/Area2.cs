@@ -173,8 +173,7 @@ class Area2 : Form
 		// The history dialog calls Show on this form again when it closes, so this form is only
 		// hidden here.
 		this.Hide();
-		Area2History f2 = new Area2History(this);
-		f2.ShowDialog();
+		new Area2History(this).ShowDialog();
 		Enabled = true;
 	}
 	// 選択履歴を挿入
@@ -201,8 +200,7 @@ class Area2 : Form
 	{
 		userClosingFlag = false;
 		this.Hide();
-		Area3 f3 = new Area3(this);
-		f3.ShowDialog();
+		new Area3(this).ShowDialog();
 		Enabled = true;
 		userClosingFlag = true;		// 戻った画面は閉じるボタンで閉じられる
 	}

@@ -95,8 +95,7 @@ class MyForm : Form
 	public void bt2Event(object sender, System.EventArgs e)
 	{
 		Hide();
-		Setup st = new Setup(this);
-		st.ShowDialog();
+		new Setup(this).ShowDialog();
 		// The dialogs end by Dispose; under Mono this window stays disabled after that.
 		Enabled = true;
 	}
@@ -109,15 +108,13 @@ class MyForm : Form
 		}
 		SetData.Source = files[lb.SelectedIndex];
 		Hide();
-		Area1 a1 = new Area1(this);
-		a1.ShowDialog();
+		new Area1(this).ShowDialog();
 		Enabled = true;
 	}
 	//---------------------------------------------
 	public void AreaReturn()
 	{
-		Result1 r1 = new Result1(this);
-		r1.ShowDialog();
+		new Result1(this).ShowDialog();
 	}
 	//---------------------------------------------
 	public void SetupReturn()
