@@ -91,17 +91,17 @@ class Setup : Form
 	void add()
 	{
   		Scr.PlaySound0 (Program.folder + @"\wav\se_30106.wav");
-		int num = 0;
+		int chromeFound = 0;
 		// The first entry, "指定なし", has an empty path; choosing it saves an empty browser value,
 		// which opens files directly.
 		string str = "指定なし,\r\n";
 		if(File.Exists(ini["setup","chrome1"]))
 		{
-			num = 1;
+			chromeFound = 1;
 			str = str + "chrome," + ini["setup","chrome1"] + "\r\n";
 		}
 		// chrome2 is tried only when chrome1 does not exist, so at most one chrome row is listed.
-		if(num == 0)
+		if(chromeFound == 0)
 		{
 			if(File.Exists(ini["setup","chrome2"]))
 			{
