@@ -15,8 +15,7 @@ static class Program
     public static void Main(string[] args)
     {
         // 実行ファイルのpath
-        string exe = Application.ExecutablePath;
-        folder = Path.GetDirectoryName(exe);
+        folder = Path.GetDirectoryName(Application.ExecutablePath);
         cmds = Environment.GetCommandLineArgs();
 
         Application.EnableVisualStyles();
@@ -33,8 +32,7 @@ static class Program
         Scr.StopSound();
 
         // Relies on a "wav" folder next to the executable.
-        string fname = Path.Combine(folder, "wav", "s40.wav");
         // 終了音鳴らす
-        Scr.PlaySound2(fname);
+        Scr.PlaySound2(Path.Combine(folder, "wav", "s40.wav"));
     }
 }

@@ -163,8 +163,7 @@ class Setup : Form
 	//---------------------------------------------
 	public void bt1Event(object sender, System.EventArgs e) 
    	{
-		string file = SetDialog.openpath();
-		tv.Text = file;
+		tv.Text = SetDialog.openpath();
 		tv.Focus();
    	}
 	//---------------------------------------------
