@@ -19,7 +19,7 @@ class Setup : Form
 	Button bt2;
 	Button bt3;
 	string[] lines;
-	string[] arr;
+	string[] pair;
 	IniFile ini;
 
 	//コンストラクタ--------------------------------------
@@ -121,12 +121,12 @@ class Setup : Form
    		lines = str.Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.RemoveEmptyEntries);
   		foreach(string line in lines)
 		{
-			arr = line.Split(new[]{ ','});
-   			lb.Items.Add(arr[0]);
+			pair = line.Split(new[]{ ','});
+   			lb.Items.Add(pair[0]);
 		}
 		// The first row is always the empty entry, so the text box starts blank.
-		arr = lines[0].Split(new[]{ ','});
-		tv.Text = arr[1];
+		pair = lines[0].Split(new[]{ ','});
+		tv.Text = pair[1];
 		lb.SetSelected(0,true);
 		lb.Refresh();
 	}
@@ -146,8 +146,8 @@ class Setup : Form
 			{
 				num = 0;
 			}
-			arr = lines[num].Split(new[]{ ','});
-			tv.Text = arr[1];
+			pair = lines[num].Split(new[]{ ','});
+			tv.Text = pair[1];
 		} 
 //Down/Right-------------------------------------------
   		if( ((e.KeyCode == Keys.Down)||(e.KeyCode == Keys.Right)) && ActiveControl == lb ) {      
@@ -156,8 +156,8 @@ class Setup : Form
 			{
 				num = lb.Items.Count - 1;
 			}
-			arr = lines[num].Split(new[]{ ','});
-			tv.Text = arr[1];
+			pair = lines[num].Split(new[]{ ','});
+			tv.Text = pair[1];
 		} 
 	}
 	//---------------------------------------------
