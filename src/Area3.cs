@@ -111,9 +111,8 @@ class Area3 : Form
         {
             //-----------------
             case Keys.Down:
-                Control cn1 = this.ActiveControl;
                 // History is only offered when focus is in a control whose name contains "tb".
-                if ( (cn1.Name.IndexOf("tb")) == -1 )
+                if ( (this.ActiveControl.Name.IndexOf("tb")) == -1 )
                     return;
   
                 history();
