@@ -122,12 +122,12 @@ class Area3 : Form
             case Keys.Delete:
                 if (e.Control)
                 {
-                    Control cn2 = this.ActiveControl;
+                    Control active = this.ActiveControl;
                     // Ctrl+Delete clears this box's stored history. It blanks entries in order and
                     // stops at the first empty one, which ends the list.
-                    if (cn2.Name.IndexOf("tb") == -1)
+                    if (active.Name.IndexOf("tb") == -1)
                         break;
-                    SetData.Num = int.Parse(cn2.Name.Substring(2)) + 1;
+                    SetData.Num = int.Parse(active.Name.Substring(2)) + 1;
                     if (ini["history" + SetData.Num, "1"] == "")
                         break;
 
