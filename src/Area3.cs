@@ -185,8 +185,7 @@ class Area3 : Form
     //-----------------
     public void insertHistory(string _str)
     {
-        string cStr = _str;
-        tb[SetData.Num - 1].Text = cStr;
+        tb[SetData.Num - 1].Text = _str;
 
         // Cursor 1, set by Enter or Right in the list, puts the caret at the end. Otherwise the
         // caret goes to the start.
