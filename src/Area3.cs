@@ -183,9 +183,9 @@ class Area3 : Form
     }
 
     //-----------------
-    public void insertHistory(string _str)
+    public void insertHistory(string keyword)
     {
-        tb[SetData.Num - 1].Text = _str;
+        tb[SetData.Num - 1].Text = keyword;
 
         // Cursor 1, set by Enter or Right in the list, puts the caret at the end. Otherwise the
         // caret goes to the start.
