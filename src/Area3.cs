@@ -292,14 +292,14 @@ class Area3 : Form
         if (lista[1] == "年")
         {
             lista[4] = lista[4].TrimEnd();
-            int Len = lista[4].Split(',').Length;
-            string zan = "";
-            for (int i = 0; i < Len; i++)
+            int yearCount = lista[4].Split(',').Length;
+            string years = "";
+            for (int i = 0; i < yearCount; i++)
             {
-                zan += now.Year + i + ":" + (now.Year + i) + "年,";
+                years += now.Year + i + ":" + (now.Year + i) + "年,";
             }
-            zan = zan.TrimEnd(',');
-            lista[4] = zan;
+            years = years.TrimEnd(',');
+            lista[4] = years;
             iniList[cc] = string.Join(";", lista);
         }
         if (lista[1] == "月")
@@ -328,8 +328,8 @@ class Area3 : Form
             if (items[i] == "")
                 continue;
 
-            string[] tmp = items[i].Split(':');
-            lb[cl].Items.Add(tmp[1]);
+            string[] pair = items[i].Split(':');
+            lb[cl].Items.Add(pair[1]);
         }
         lb[cl].EndUpdate();
 
