@@ -454,17 +454,17 @@ class Area3 : Form
         string Str1 = SetFile.ReadTextFile(SetData.Source);
         string[] Lines = Str1.Split('[');
 
-        string Area3 = "";
+        string section = "";
         foreach (string Line in Lines)
         {
             if (Line.IndexOf("area3") == -1)
                 continue;
 
-            Area3 = Line;
+            section = Line;
         }
 
-        Area3 = Area3.TrimEnd();
-        Lines = Area3.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
+        section = section.TrimEnd();
+        Lines = section.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
 
         //-----------------
         cc = 1;
