@@ -451,8 +451,8 @@ class Area3 : Form
         // Reads the settings file and builds one control per "N=type;label;..." line of the
         // [area3] section. Splitting on '[' gives one chunk per section, and the last chunk whose
         // text contains "area3" wins.
-        string Str1 = SetFile.ReadTextFile(SetData.Source);
-        string[] Lines = Str1.Split('[');
+        string text = SetFile.ReadTextFile(SetData.Source);
+        string[] Lines = text.Split('[');
 
         string section = "";
         foreach (string Line in Lines)
@@ -478,12 +478,12 @@ class Area3 : Form
 
             int pos = (cc + "=").Length;
             int len = Line.Length - pos;
-            Str1 = Line.Substring(pos, len);
+            text = Line.Substring(pos, len);
 
             // iniList[cc] keeps the raw entry for conclude(). Field 0 is the type, field 1 the
             // label, and field 2 the query prefix. Slot 0 is never filled.
-            iniList[cc] = Str1;
-            string[] lista = Str1.Split(';');
+            iniList[cc] = text;
+            string[] lista = text.Split(';');
 
             if (lista[0] == "text")
             {
