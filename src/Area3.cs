@@ -538,10 +538,10 @@ class Area3 : Form
 
             if (lista[0] == "text")
             {
-                string s1 = tb[cnt[cc]].Text;
+                string keyword = tb[cnt[cc]].Text;
 
                 //-----------------
-                if (s1 != "")
+                if (keyword != "")
                 {
                     // History holds up to 10 keywords per box, newest first. A keyword already in
                     // the list is left where it is, and a new one is put in front, so the 11th
@@ -555,7 +555,7 @@ class Area3 : Form
                         if (A == "")
                             break;
 
-                        if (A == s1)
+                        if (A == keyword)
                             aa = 1;
 
                         step += A + "\r\n";
@@ -563,7 +563,7 @@ class Area3 : Form
 
                     if (aa == 0)
                     {
-                        step = s1 + "\r\n" + step;
+                        step = keyword + "\r\n" + step;
 
                         step = step.TrimEnd();
                         string[] lines = step.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
@@ -579,14 +579,14 @@ class Area3 : Form
                 }
 
                 //-----------------
-                s1 = HttpUtility.UrlEncode(s1, encode);
+                keyword = HttpUtility.UrlEncode(keyword, encode);
 
                 // Three fields give prefix+keyword. Four or more append the keyword twice, e.g.
                 // "&q=" and "&oq=" give "&q=abc&oq=abc".
                 if (lista.Length == 3)
-                    param += lista[2] + s1;
+                    param += lista[2] + keyword;
                 else
-                    param += lista[2] + s1 + lista[3] + s1;
+                    param += lista[2] + keyword + lista[3] + keyword;
             }
 
             if (lista[0] == "select" || lista[0] == "radio")
