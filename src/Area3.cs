@@ -546,27 +546,27 @@ class Area3 : Form
                     // History holds up to 10 keywords per box, newest first. A keyword already in
                     // the list is left where it is, and a new one is put in front, so the 11th
                     // drops off.
-                    string step = "";
+                    string historyText = "";
 
-                    int aa = 0;
+                    int found = 0;
                     for (int i = 0; i < 10; i++)
                     {
-                        string A = this.ini["history" + (cnt[cc] + 1), (i + 1).ToString()];
-                        if (A == "")
+                        string stored = this.ini["history" + (cnt[cc] + 1), (i + 1).ToString()];
+                        if (stored == "")
                             break;
 
-                        if (A == keyword)
-                            aa = 1;
+                        if (stored == keyword)
+                            found = 1;
 
-                        step += A + "\r\n";
+                        historyText += stored + "\r\n";
                     }
 
-                    if (aa == 0)
+                    if (found == 0)
                     {
-                        step = keyword + "\r\n" + step;
+                        historyText = keyword + "\r\n" + historyText;
 
-                        step = step.TrimEnd();
-                        string[] lines = step.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
+                        historyText = historyText.TrimEnd();
+                        string[] lines = historyText.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
 
                         for (int i = 0; i < lines.Length; i++)
                         {
