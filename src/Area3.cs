@@ -675,17 +675,17 @@ class Area3History : Form
     //-----------------
     void add()
     {
-        string Str1 = "";
+        string text = "";
         for (int i = 1; i < 11; i++)
         {
             if (ini["history" + SetData.Num, i.ToString()] == "")
                 break;
 
-            Str1 += ini["history" + SetData.Num, i.ToString()] + "\r\n";
+            text += ini["history" + SetData.Num, i.ToString()] + "\r\n";
         }
 
-        Str1 = Str1.TrimEnd();
-        lines = Str1.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
+        text = text.TrimEnd();
+        lines = text.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
 
         lv.Clear();
         lv.View = View.Details;
@@ -745,21 +745,21 @@ class Area3History : Form
             return;
         int num = lv.SelectedItems[0].Index;
 
-        string insStr = lines[num];
+        string chosen = lines[num];
 
         lines[num] = "";
 
-        string Str2 = insStr + "\r\n";
+        string text = chosen + "\r\n";
         foreach (string line in lines)
         {
             if (line == "")
                 continue;
 
-            Str2 += line + "\r\n";
+            text += line + "\r\n";
         }
 
-        Str2 = Str2.TrimEnd();
-        lines = Str2.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
+        text = text.TrimEnd();
+        lines = text.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
 
         // The list keeps its length, so every slot from 1 up to that length is rewritten.
         for (int i = 0; i < lines.Length; i++)
@@ -769,7 +769,7 @@ class Area3History : Form
 
         userClosingFlag = false;
 
-        a3.insertHistory(insStr);
+        a3.insertHistory(chosen);
 
         a3.Show();
 
