@@ -876,13 +876,13 @@ class Result1 : Form
     void add()
     {
         //-----------------
-        string file1 = Program.folder + "\\contents.html";
-        if (File.Exists(file1))
-            File.Delete(file1);
+        string htmlFile = Program.folder + "\\contents.html";
+        if (File.Exists(htmlFile))
+            File.Delete(htmlFile);
 
-        string file2 = Program.folder + "\\contents.txt";
-        if (File.Exists(file2))
-            File.Delete(file2);
+        string textFile = Program.folder + "\\contents.txt";
+        if (File.Exists(textFile))
+            File.Delete(textFile);
 
         //-----------------
         if (ini["source", "download"] == "1")
