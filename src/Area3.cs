@@ -944,13 +944,13 @@ class Result1 : Form
         for (int i = 0; i < lines.Length; i++)
         {
             string[] items = lines[i].Split(new string[] { "&&" }, StringSplitOptions.None);
-            string mojiretsu = items[0];
+            string label = items[0];
 
             //-----------------
-            if (mojiretsu.Length > 260)
-                mojiretsu = mojiretsu.Substring(0, 256);
+            if (label.Length > 260)
+                label = label.Substring(0, 256);
 
-            lv.Items.Add(mojiretsu);
+            lv.Items.Add(label);
         }
         lv.EndUpdate();
         lv.Refresh();
