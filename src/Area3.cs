@@ -1003,11 +1003,10 @@ class Result1 : Form
             int num = lv.SelectedItems[0].Index;
 
             string[] items = lines[num].Split(new string[] { "&&" }, StringSplitOptions.None);
-            int items_len = items.Length;
 
             // Only three-part lines act on Enter. Type 2 is a paging link, which reloads this list
             // or opens Result2 when mode is "next". Type 1 is a result entry.
-            if (items_len == 3)
+            if (items.Length == 3)
             {
                 // The link replaces SetData.Param, so a later add() downloads that page.
                 SetData.Param = items[1];
