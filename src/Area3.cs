@@ -1151,28 +1151,28 @@ class Result1 : Form
     {
         tmpData = SetData.Param + "\r\n\r\n";
 
-        string Str1 = "";
+        string titleText = "";
         // A pattern containing "@@" selects tag-based extraction. Any other pattern is treated as
         // a match expression.
         if (ini["result1", "titleCut"].Contains("@@"))
-            Str1 = Kaiseki.GetTag(html, ini["result1", "titleCut"], 0);
+            titleText = Kaiseki.GetTag(html, ini["result1", "titleCut"], 0);
         else
-            Str1 = Kaiseki.StrMatches(html, ini["result1", "titleCut"]);
+            titleText = Kaiseki.StrMatches(html, ini["result1", "titleCut"]);
 
         if (ini["result1", "titleDel"] != "")
-            Str1 = Kaiseki.Delete(Str1, ini["result1", "titleDel"]);
+            titleText = Kaiseki.Delete(titleText, ini["result1", "titleDel"]);
 
-        tmpData += "[title cut]\r\n" + Str1 + "\r\n\r\n";
-        if (Str1 != "")
+        tmpData += "[title cut]\r\n" + titleText + "\r\n\r\n";
+        if (titleText != "")
         {
             if (ini["result1", "titleSearch"] != "")
-                Str1 = Kaiseki.GetReplace(Str1, ini["result1", "titleSearch"], ini["result1", "titleReplace"]);
+                titleText = Kaiseki.GetReplace(titleText, ini["result1", "titleSearch"], ini["result1", "titleReplace"]);
         }
 
-        Str1 = Str1.TrimEnd();
-        tmpData += "[title replace]\r\n" + Str1 + "\r\n\r\n\r\n";
+        titleText = titleText.TrimEnd();
+        tmpData += "[title replace]\r\n" + titleText + "\r\n\r\n\r\n";
 
-        ll.Text = Str1;
+        ll.Text = titleText;
 
         // Resets the list text so a repeated add() for a page link does not keep earlier results.
         allData = "";
