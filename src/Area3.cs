@@ -1181,130 +1181,130 @@ class Result1 : Form
     //-----------------
     void lync()
     {
-        string Str1 = "";
+        string listPart = "";
         if (ini["result1", "listCut"].Contains("@@"))
-            Str1 = Kaiseki.GetTag(html, ini["result1", "listCut"], 0);
+            listPart = Kaiseki.GetTag(html, ini["result1", "listCut"], 0);
         else
-            Str1 = Kaiseki.StrMatches(html, ini["result1", "listCut"]);
+            listPart = Kaiseki.StrMatches(html, ini["result1", "listCut"]);
 
         if (ini["result1", "listDel"] != "")
         {
             // Line breaks are removed before the delete pattern runs, so one pattern can span what
             // were several lines.
-            Str1 = Str1.Replace("\n", "");
-            Str1 = Str1.Replace("\r", "");
-            Str1 = Kaiseki.Delete(Str1, ini["result1", "listDel"]);
+            listPart = listPart.Replace("\n", "");
+            listPart = listPart.Replace("\r", "");
+            listPart = Kaiseki.Delete(listPart, ini["result1", "listDel"]);
         }
 
-        tmpData += "[list cut]\r\n" + Str1 + "\r\n\r\n";
+        tmpData += "[list cut]\r\n" + listPart + "\r\n\r\n";
 
-        string[] aftersStr1;
+        string[] matches;
 
         if (ini["result1", "listMatch"].Contains("@@"))
-            aftersStr1 = Kaiseki.GetTags(Str1, ini["result1", "listMatch"]);
+            matches = Kaiseki.GetTags(listPart, ini["result1", "listMatch"]);
         else
-            aftersStr1 = Kaiseki.GetMatches(Str1, ini["result1", "listMatch"]);
+            matches = Kaiseki.GetMatches(listPart, ini["result1", "listMatch"]);
 
         tmpData += "[list match]\r\n";
-        for (int i = 0; i < aftersStr1.Length; i++)
+        for (int i = 0; i < matches.Length; i++)
         {
             // tmpData records each stage for Ctrl+Shift+Enter, so the settings patterns can be
             // checked against the real page.
-            tmpData += (i + 1) + "項目\r\n" + aftersStr1[i] + "\r\n";
+            tmpData += (i + 1) + "項目\r\n" + matches[i] + "\r\n";
         }
         tmpData += "\r\n\r\n";
 
         // Settings values cannot hold real line breaks, so a literal "\r" or "\n" in a replacement
         // template becomes a real break here.
-        Str1 = Str1.Replace("\\r", "\r").Replace("\\n", "\n");
+        listPart = listPart.Replace("\\r", "\r").Replace("\\n", "\n");
 
-        string Str2 = "";
-        foreach (string aftersStr in aftersStr1)
+        string text = "";
+        foreach (string match in matches)
         {
-            string cStr = Kaiseki.GetReplace(aftersStr, ini["result1", "listSearch"], ini["result1", "listReplace"]);
+            string cStr = Kaiseki.GetReplace(match, ini["result1", "listSearch"], ini["result1", "listReplace"]);
 
-            Str2 += cStr + "\r\n";
+            text += cStr + "\r\n";
         }
 
         //-----------------
-        Str2 = Regex.Replace(Str2, "<.*?>", " ");
-        Str2 = Regex.Replace(Str2, "&.*?;|[\t]", "");
-        Str2 = Regex.Replace(Str2, "[ \u3000]{2,}", " ");
+        text = Regex.Replace(text, "<.*?>", " ");
+        text = Regex.Replace(text, "&.*?;|[\t]", "");
+        text = Regex.Replace(text, "[ \u3000]{2,}", " ");
 
-        Str2 = Regex.Replace(Str2, "^[ \t]*[\r\n]+", string.Empty, RegexOptions.Multiline);
-        Str2 = Str2.Replace("\\r", "\r").Replace("\\n", "\n");
+        text = Regex.Replace(text, "^[ \t]*[\r\n]+", string.Empty, RegexOptions.Multiline);
+        text = text.Replace("\\r", "\r").Replace("\\n", "\n");
 
-        tmpData += "[list replace]\r\n" + Str2 + "\r\n\r\n\r\n";
+        tmpData += "[list replace]\r\n" + text + "\r\n\r\n\r\n";
 
-        lyncData = Str2;
+        lyncData = text;
 
-        allData += "\r\n" + Str2;
+        allData += "\r\n" + text;
         allData = allData.TrimEnd();
     }
 
     //-----------------
     void page()
     {
-        string Str1 = "";
+        string pagePart = "";
         if (ini["result1", "pageCut"].Contains("@@"))
-            Str1 = Kaiseki.GetTag(html, ini["result1", "pageCut"], 0);
+            pagePart = Kaiseki.GetTag(html, ini["result1", "pageCut"], 0);
         else
-            Str1 = Kaiseki.StrMatches(html, ini["result1", "pageCut"]);
+            pagePart = Kaiseki.StrMatches(html, ini["result1", "pageCut"]);
 
         //-----------------
-        Str1 = Regex.Replace(Str1, @"[\r\n]+", string.Empty, RegexOptions.Multiline);
+        pagePart = Regex.Replace(pagePart, @"[\r\n]+", string.Empty, RegexOptions.Multiline);
 
         if (ini["result1", "pageCutSearch1"] != "")
         {
-            Str1 = Kaiseki.GetReplace(Str1, ini["result1", "pageCutSearch1"], ini["result1", "pageCutReplace1"]);
+            pagePart = Kaiseki.GetReplace(pagePart, ini["result1", "pageCutSearch1"], ini["result1", "pageCutReplace1"]);
         }
 
         if (ini["result1", "pageCutSearch2"] != "")
         {
-            Str1 = Kaiseki.GetReplace(Str1, ini["result1", "pageCutSearch2"], ini["result1", "pageCutReplace2"]);
+            pagePart = Kaiseki.GetReplace(pagePart, ini["result1", "pageCutSearch2"], ini["result1", "pageCutReplace2"]);
         }
 
         if (ini["result1", "pageDel"] != "")
         {
-            Str1 = Kaiseki.Delete(Str1, ini["result1", "pageDel"]);
+            pagePart = Kaiseki.Delete(pagePart, ini["result1", "pageDel"]);
         }
 
-        tmpData += "[page cut]\r\n" + Str1 + "\r\n\r\n";
+        tmpData += "[page cut]\r\n" + pagePart + "\r\n\r\n";
 
-        string[] aftersStr1;
+        string[] matches;
 
         if (ini["result1", "pageMatch"].Contains("@@"))
-            aftersStr1 = Kaiseki.GetTags(Str1, ini["result1", "pageMatch"]);
+            matches = Kaiseki.GetTags(pagePart, ini["result1", "pageMatch"]);
         else
-            aftersStr1 = Kaiseki.GetMatches(Str1, ini["result1", "pageMatch"]);
+            matches = Kaiseki.GetMatches(pagePart, ini["result1", "pageMatch"]);
 
         tmpData += "[page match]\r\n";
-        for (int i = 0; i < aftersStr1.Length; i++)
+        for (int i = 0; i < matches.Length; i++)
         {
-            tmpData += (i + 1) + "項目\r\n" + aftersStr1[i] + "\r\n";
+            tmpData += (i + 1) + "項目\r\n" + matches[i] + "\r\n";
         }
         tmpData += "\r\n\r\n";
 
-        Str1 = Str1.Replace("\\r", "\r").Replace("\\n", "\n");
+        pagePart = pagePart.Replace("\\r", "\r").Replace("\\n", "\n");
 
-        string Str2 = "";
-        foreach (string aftersStr in aftersStr1)
+        string text = "";
+        foreach (string match in matches)
         {
-            string cStr = Kaiseki.GetReplace(aftersStr, ini["result1", "pageSearch"], ini["result1", "pageReplace"]);
+            string cStr = Kaiseki.GetReplace(match, ini["result1", "pageSearch"], ini["result1", "pageReplace"]);
 
-            Str2 += cStr + "\r\n";
+            text += cStr + "\r\n";
         }
 
         //-----------------
-        Str2 = Regex.Replace(Str2, "<[^>]+>|&.*?;|[ \u3000\t]{2,}", "");
-        Str2 = Regex.Replace(Str2, "^[ \t]*[\r\n]+", string.Empty, RegexOptions.Multiline);
-        Str2 = Str2.Replace("\\r", "\r").Replace("\\n", "\n");
+        text = Regex.Replace(text, "<[^>]+>|&.*?;|[ \u3000\t]{2,}", "");
+        text = Regex.Replace(text, "^[ \t]*[\r\n]+", string.Empty, RegexOptions.Multiline);
+        text = text.Replace("\\r", "\r").Replace("\\n", "\n");
 
-        tmpData += "[page replace]\r\n" + Str2 + "\r\n\r\n\r\n";
+        tmpData += "[page replace]\r\n" + text + "\r\n\r\n\r\n";
 
-        pageData = Str2;
+        pageData = text;
 
-        allData += "\r\n" + Str2;
+        allData += "\r\n" + text;
         allData = allData.TrimEnd();
     }
 }
