@@ -1221,9 +1221,7 @@ class Result1 : Form
         string text = "";
         foreach (string match in matches)
         {
-            string cStr = Kaiseki.GetReplace(match, ini["result1", "listSearch"], ini["result1", "listReplace"]);
-
-            text += cStr + "\r\n";
+            text += Kaiseki.GetReplace(match, ini["result1", "listSearch"], ini["result1", "listReplace"]) + "\r\n";
         }
 
         //-----------------
@@ -1290,9 +1288,7 @@ class Result1 : Form
         string text = "";
         foreach (string match in matches)
         {
-            string cStr = Kaiseki.GetReplace(match, ini["result1", "pageSearch"], ini["result1", "pageReplace"]);
-
-            text += cStr + "\r\n";
+            text += Kaiseki.GetReplace(match, ini["result1", "pageSearch"], ini["result1", "pageReplace"]) + "\r\n";
         }
 
         //-----------------
