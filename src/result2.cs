@@ -269,28 +269,28 @@ class Result2 : Form
 		// tmpData restarts here on every page load, so each Ctrl+Shift+Return copy holds only the
 		// current page.
 		tmpData = SetData.Param + "\r\n\r\n";
-  			string title1 = "";
+  			string titleText = "";
 			// A pattern holding "@@" goes to Kaiseki.GetTag; any other pattern goes to
 			// Kaiseki.StrMatches.
 			if(ini["result2","titleCut"].Contains("@@")==true)
 			{
-  				title1 =  Kaiseki.GetTag(html,ini["result2","titleCut"],0);
+  				titleText =  Kaiseki.GetTag(html,ini["result2","titleCut"],0);
 			}else{
-  				title1 =  Kaiseki.StrMatches(html,ini["result2","titleCut"]);
+  				titleText =  Kaiseki.StrMatches(html,ini["result2","titleCut"]);
 			}
-  		tmpData = tmpData + "[title cut]" + "\r\n" + title1 + "\r\n\r\n";
+  		tmpData = tmpData + "[title cut]" + "\r\n" + titleText + "\r\n\r\n";
 		if(ini["result2","titleDel"] != "")
 		{
-  			title1 =  Kaiseki.Delete(title1,ini["result2","titleDel"]);
+  			titleText =  Kaiseki.Delete(titleText,ini["result2","titleDel"]);
 		}
 		// Replacement runs only when a title was found and a search pattern is set.
-		if(title1 != "" && ini["result2","titleSearch"] != "")
+		if(titleText != "" && ini["result2","titleSearch"] != "")
 		{
-  			title1 = Kaiseki.GetReplace(title1,ini["result2","titleSearch"],ini["result2","titleReplace"]);
+  			titleText = Kaiseki.GetReplace(titleText,ini["result2","titleSearch"],ini["result2","titleReplace"]);
 		}
-		title1 = title1.TrimEnd();
-  		tmpData = tmpData + "[title replace]" + "\r\n" + title1 + "\r\n\r\n\r\n";
-		ll.Text = title1;
+		titleText = titleText.TrimEnd();
+  		tmpData = tmpData + "[title replace]" + "\r\n" + titleText + "\r\n\r\n\r\n";
+		ll.Text = titleText;
 	
 		// allData restarts here; lync() and page() then append to it.
 		allData = "";
