@@ -298,36 +298,36 @@ class Result2 : Form
 	
 	void lync()
 	{
-		string list2 = "";
+		string listPart = "";
 		if(ini["result2","listCut"].Contains("@@")==true)
 		{
-  			list2 =  Kaiseki.GetTag(html,ini["result2","listCut"],0);
+  			listPart =  Kaiseki.GetTag(html,ini["result2","listCut"],0);
 		}else{
-  			list2 =  Kaiseki.StrMatches(html,ini["result2","listCut"]);
+  			listPart =  Kaiseki.StrMatches(html,ini["result2","listCut"]);
 		}
 		if(ini["result2","listDel"] != "")
 		{
-  			list2 =  Kaiseki.Delete(list2,ini["result2","listDel"]);
+  			listPart =  Kaiseki.Delete(listPart,ini["result2","listDel"]);
 		}
-  		tmpData = tmpData + "[list cut]" + "\r\n" + list2 + "\r\n\r\n";
-		string[] tmp;
+  		tmpData = tmpData + "[list cut]" + "\r\n" + listPart + "\r\n\r\n";
+		string[] matches;
 		if(ini["result2","listMatch"].Contains("@@")==true)
 		{
-			tmp =  Kaiseki.GetTags(list2,ini["result2","listMatch"]);
+			matches =  Kaiseki.GetTags(listPart,ini["result2","listMatch"]);
 		}else{
- 			tmp =  Kaiseki.GetMatches(list2,ini["result2","listMatch"]);
+ 			matches =  Kaiseki.GetMatches(listPart,ini["result2","listMatch"]);
 		}
 		tmpData = tmpData + "[list match]" + "\r\n";
- 		for(int i=0; i<tmp.Length; i++)
+ 		for(int i=0; i<matches.Length; i++)
   		{
   			// Numbered from 1, as "1項目", "2項目".
-  			tmpData = tmpData + (i+1) + "項目" + "\r\n" + tmp[i] + "\r\n";
+  			tmpData = tmpData + (i+1) + "項目" + "\r\n" + matches[i] + "\r\n";
  		}
   		tmpData = tmpData + "\r\n\r\n";
-		list2 =  list2.Replace(@"\r","\r");
-		list2 =  list2.Replace(@"\n","\n");
+		listPart =  listPart.Replace(@"\r","\r");
+		listPart =  listPart.Replace(@"\n","\n");
 		string text = "";
-		foreach (string value in tmp)
+		foreach (string value in matches)
 		{	
 			string txt = Kaiseki.GetReplace(value,ini["result2","listSearch"],ini["result2","listReplace"]);
 			text =  text + txt + "\r\n";
@@ -352,46 +352,46 @@ class Result2 : Form
 
 	void page()
 	{
-		string body1 = "";
+		string pagePart = "";
 		if(ini["result2","pageCut"].Contains("@@")==true)
 		{
-  			body1 =  Kaiseki.GetTag(html,ini["result2","pageCut"],0);
+  			pagePart =  Kaiseki.GetTag(html,ini["result2","pageCut"],0);
 		}else{
-  			body1 =  Kaiseki.StrMatches(html,ini["result2","pageCut"]);
+  			pagePart =  Kaiseki.StrMatches(html,ini["result2","pageCut"]);
 		}
 		// Line breaks are removed before the page search patterns run, so those patterns match
 		// across the whole block.
-		body1 = System.Text.RegularExpressions.Regex.Replace(body1,@"[\r\n]+", string.Empty,System.Text.RegularExpressions.RegexOptions.Multiline);
+		pagePart = System.Text.RegularExpressions.Regex.Replace(pagePart,@"[\r\n]+", string.Empty,System.Text.RegularExpressions.RegexOptions.Multiline);
 		if(ini["result2","pageCutSearch1"] != "")
 		{
- 			body1 = Kaiseki.GetReplace(body1,ini["result2","pageCutSearch1"],ini["result2","pageCutReplace1"]);
+ 			pagePart = Kaiseki.GetReplace(pagePart,ini["result2","pageCutSearch1"],ini["result2","pageCutReplace1"]);
 		}
 		if(ini["result2","pageCutSearch2"] != "")
 		{
- 			body1 = Kaiseki.GetReplace(body1,ini["result2","pageCutSearch2"],ini["result2","pageCutReplace2"]);
+ 			pagePart = Kaiseki.GetReplace(pagePart,ini["result2","pageCutSearch2"],ini["result2","pageCutReplace2"]);
 		}	
 		if(ini["result2","pageDel"] != "")
 		{
-  			body1 =  Kaiseki.Delete(body1,ini["result2","pageDel"]);
+  			pagePart =  Kaiseki.Delete(pagePart,ini["result2","pageDel"]);
 		}
-  		tmpData = tmpData + "[page cut]" + "\r\n" + body1 + "\r\n\r\n";
-		string[] tmp;
+  		tmpData = tmpData + "[page cut]" + "\r\n" + pagePart + "\r\n\r\n";
+		string[] matches;
 		if(ini["result2","pageMatch"].Contains("@@")==true)
 		{
-  			tmp =  Kaiseki.GetTags(body1,ini["result2","pageMatch"]);
+  			matches =  Kaiseki.GetTags(pagePart,ini["result2","pageMatch"]);
 		}else{
-  			tmp =  Kaiseki.GetMatches(body1,ini["result2","pageMatch"]);
+  			matches =  Kaiseki.GetMatches(pagePart,ini["result2","pageMatch"]);
 		}
   		tmpData = tmpData + "[page match]" + "\r\n";
- 		for(int i=0; i<tmp.Length; i++)
+ 		for(int i=0; i<matches.Length; i++)
   		{
-  			tmpData = tmpData + (i+1) + "項目" + "\r\n" + tmp[i] + "\r\n";
+  			tmpData = tmpData + (i+1) + "項目" + "\r\n" + matches[i] + "\r\n";
  		}
   		tmpData = tmpData + "\r\n\r\n";
-		body1 =  body1.Replace(@"\r","\r");
-		body1 =  body1.Replace(@"\n","\n");
+		pagePart =  pagePart.Replace(@"\r","\r");
+		pagePart =  pagePart.Replace(@"\n","\n");
 		string text = "";
-		foreach (string value in tmp)
+		foreach (string value in matches)
 		{	
 			string txt = Kaiseki.GetReplace(value,ini["result2","pageSearch"],ini["result2","pageReplace"]);
 			text =  text + txt + "\r\n";
