@@ -329,8 +329,7 @@ class Result2 : Form
 		string text = "";
 		foreach (string value in matches)
 		{	
-			string txt = Kaiseki.GetReplace(value,ini["result2","listSearch"],ini["result2","listReplace"]);
-			text =  text + txt + "\r\n";
+			text =  text + Kaiseki.GetReplace(value,ini["result2","listSearch"],ini["result2","listReplace"]) + "\r\n";
 		}
 		
 		// Strips tags, leftover entities and runs of two or more spaces, full-width spaces or
@@ -393,8 +392,7 @@ class Result2 : Form
 		string text = "";
 		foreach (string value in matches)
 		{	
-			string txt = Kaiseki.GetReplace(value,ini["result2","pageSearch"],ini["result2","pageReplace"]);
-			text =  text + txt + "\r\n";
+			text =  text + Kaiseki.GetReplace(value,ini["result2","pageSearch"],ini["result2","pageReplace"]) + "\r\n";
 		}
 		text =  Regex.Replace(text, "<[^>]+>|&.*?;|[ 　\t]{2,}","");
 		text = Regex.Replace(text,@"^[ \t]*[\r\n]+", string.Empty,System.Text.RegularExpressions.RegexOptions.Multiline);
