@@ -116,14 +116,14 @@ class Result2 : Form
  		foreach(string line in lines)
 		{
 			// A row is "label&&param&&kind"; only the label is shown.
-			string[] arr = line.Split(new[]{"&&"}, StringSplitOptions.None);
-			string arr0 = arr[0];
+			string[] parts = line.Split(new[]{"&&"}, StringSplitOptions.None);
+			string label = parts[0];
 			// Labels over 260 characters are cut to their first 256.
-			if(arr0.Length > 260)
+			if(label.Length > 260)
 			{
-				arr0 = arr0.Substring(0,256);
+				label = label.Substring(0,256);
 			}
-   			lv.Items.Add(arr0);
+   			lv.Items.Add(label);
 		}
 		lv.EndUpdate();
 		lv.Refresh();
@@ -162,18 +162,18 @@ class Result2 : Form
 				return;
 			}
   			int num = lv.SelectedItems[0].Index;
- 			string[] arr = lines[num].Split(new[] { "&&" }, StringSplitOptions.None);
+ 			string[] parts = lines[num].Split(new[] { "&&" }, StringSplitOptions.None);
 			// Only three-part rows act; kind 2 reloads the list with the row's param, as for a
 			// paging link, and kind 1 opens the entry.
-			if(arr.Length == 3)
+			if(parts.Length == 3)
 			{
-   				SetData.Param = arr[1];
-				if(arr[2] == "2")
+   				SetData.Param = parts[1];
+				if(parts[2] == "2")
 				{
  					add();
 					return;
 				}
-				if(arr[2] == "1")
+				if(parts[2] == "1")
 				{
 					// result2 mode=3 saves and opens the matching part of the current page instead
 					// of following the link.
