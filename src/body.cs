@@ -62,7 +62,7 @@ class Body
   			txt = Kaiseki.GetReplace(txt,ini["body","bodySearch"],ini["body","bodyReplace"]);
 		}
 		SetFile.utfSave(Program.folder + @"\" + "contents.html",txt);
-   		body99();
+   		OpenContents();
 	}
 		
 	public static void body2(string html,int num)
@@ -82,7 +82,7 @@ class Body
   			txt = Kaiseki.GetReplace(txt,ini["body","bodySearch"],ini["body","bodyReplace"]);
 		}
 		SetFile.utfSave(Program.folder + @"\" + "contents.html",txt);
-   		body99();
+   		OpenContents();
 	}
 		
 	public static void body3(string html,int num)
@@ -109,7 +109,7 @@ class Body
   			txt = Kaiseki.GetReplace(txt,ini["body","bodySearch"],ini["body","bodyReplace"]);
 		}
 		SetFile.utfSave(Program.folder + @"\" + "contents.html",txt);
-   		body99();
+   		OpenContents();
 	}
 		
 	public static void body5(string path)
@@ -140,7 +140,7 @@ class Body
 	/// Opens contents.html with the chosen browser, or alone when none is set, then restores ini to
 	/// the source file.
 	/// </summary>
-	public static void body99()
+	public static void OpenContents()
 	{
 		ini = new IniFile(Program.folder + @"\netsearch.ini");
 		if( ini["setup","browser"] == "")
