@@ -1071,7 +1071,7 @@ class Result1 : Form
             string[] item = lines[num].Split(new string[] { "&&" }, StringSplitOptions.None);
             if (item.Length > 1 && item[1].IndexOf("http") == 0)
             {
-                Body.body5(item[1]);
+                Body.OpenAsText(item[1]);
             }
             return;
         }

@@ -112,7 +112,7 @@ class Body
    		OpenContents();
 	}
 		
-	public static void body5(string path)
+	public static void OpenAsText(string path)
 	{
 		ini = new IniFile(SetData.Source);
 		if(ini["source","download"] == "1")
