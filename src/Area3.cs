@@ -1035,7 +1035,7 @@ class Result1 : Form
                     }
                     else
                     {
-                        Body.body();
+                        Body.OpenLink();
                         return;
                     }
                 }

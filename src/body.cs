@@ -20,7 +20,7 @@ class Body
 	//----------------------------------------
 	//body
 	//----------------------------------------
-	public static void body()
+	public static void OpenLink()
 	{
 		if(!IsWebUrl(SetData.Param))
 		{
