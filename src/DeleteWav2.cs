@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 /// SetData.SelectList, after backing up SetData.tmpPath so the step can be undone.
 /// </summary>
 public class DeleteWav1 : Form {
-    private Label lblTest;
+    private Label lblPrompt;
     private TextBox txtInput;
     private Button btnOk, btnCancel;
 
@@ -18,7 +18,7 @@ public class DeleteWav1 : Form {
         this.Size = new System.Drawing.Size(350, 200);
         this.StartPosition = FormStartPosition.CenterScreen;
 
-        lblTest = new Label { Text = "削除する秒数: １秒(1.000)", Location = new System.Drawing.Point(20, 20), AutoSize = true };
+        lblPrompt = new Label { Text = "削除する秒数: １秒(1.000)", Location = new System.Drawing.Point(20, 20), AutoSize = true };
         txtInput = new TextBox { Location = new System.Drawing.Point(80, 18), Width = 200 };
         txtInput.Text = "0.0"; // 初期値
         btnOk = new Button { Text = "実行", Location = new System.Drawing.Point(80, 60), Size = new System.Drawing.Size(80, 30) };
@@ -26,7 +26,7 @@ public class DeleteWav1 : Form {
         btnCancel = new Button { Text = "キャンセル", Location = new System.Drawing.Point(200, 60), Size = new System.Drawing.Size(80, 30) };
         btnCancel.Click += BtnCancel_Click;
 
-        this.Controls.Add(lblTest);
+        this.Controls.Add(lblPrompt);
         this.Controls.Add(txtInput);
         this.Controls.Add(btnOk);
         this.Controls.Add(btnCancel);
@@ -72,7 +72,7 @@ public class DeleteWav1 : Form {
 /// Same flow as DeleteWav1, but it runs tools\tailCut.exe with the position value entered here.
 /// </summary>
 public class DeleteWav2 : Form {
-    private Label lblTest;
+    private Label lblPrompt;
     private TextBox txtInput;
     private Button btnOk, btnCancel;
 
@@ -81,7 +81,7 @@ public class DeleteWav2 : Form {
         this.Size = new System.Drawing.Size(350, 200);
         this.StartPosition = FormStartPosition.CenterScreen;
 
-        lblTest = new Label { Text = "削除する位置: １秒(1.000)", Location = new System.Drawing.Point(20, 20), AutoSize = true };
+        lblPrompt = new Label { Text = "削除する位置: １秒(1.000)", Location = new System.Drawing.Point(20, 20), AutoSize = true };
         txtInput = new TextBox { Location = new System.Drawing.Point(80, 18), Width = 200 };
         txtInput.Text = "0.0"; // 初期値
         btnOk = new Button { Text = "実行", Location = new System.Drawing.Point(80, 60), Size = new System.Drawing.Size(80, 30) };
@@ -89,7 +89,7 @@ public class DeleteWav2 : Form {
         btnCancel = new Button { Text = "キャンセル", Location = new System.Drawing.Point(200, 60), Size = new System.Drawing.Size(80, 30) };
         btnCancel.Click += BtnCancel_Click;
 
-        this.Controls.Add(lblTest);
+        this.Controls.Add(lblPrompt);
         this.Controls.Add(txtInput);
         this.Controls.Add(btnOk);
         this.Controls.Add(btnCancel);

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 public class SpeedForm : Form
 {
-    private Label lblTest;
+    private Label lblPrompt;
     private TextBox txtInput;
     private Button btnOk;
     private Button btnCancel;
@@ -18,7 +18,7 @@ public class SpeedForm : Form
         Size = new System.Drawing.Size(350, 200);
         StartPosition = FormStartPosition.CenterScreen;
 
-        lblTest = new Label()
+        lblPrompt = new Label()
         {
             Text = "再生スピード: 0.5半減、1.0元、2.0倍速",
             Location = new System.Drawing.Point(20, 20),
@@ -49,7 +49,7 @@ public class SpeedForm : Form
         };
         btnCancel.Click += BtnCancel_Click;
 
-        this.Controls.Add(lblTest);
+        this.Controls.Add(lblPrompt);
         this.Controls.Add(txtInput);
         this.Controls.Add(btnOk);
         this.Controls.Add(btnCancel);
@@ -101,7 +101,7 @@ public class SpeedForm : Form
 
 public class PitchForm : Form
 {
-    private Label lblTest;
+    private Label lblPrompt;
     private TextBox txtInput;
     private Button btnOk;
     private Button btnCancel;
@@ -113,7 +113,7 @@ public class PitchForm : Form
         Size = new System.Drawing.Size(350, 200);
         StartPosition = FormStartPosition.CenterScreen;
 
-        lblTest = new Label()
+        lblPrompt = new Label()
         {
             Text = "pitch変更: -12～12(1で半音、2で１音)",
             Location = new System.Drawing.Point(20, 20),
@@ -144,7 +144,7 @@ public class PitchForm : Form
         };
         btnCancel.Click += BtnCancel_Click;
 
-        this.Controls.Add(lblTest);
+        this.Controls.Add(lblPrompt);
         this.Controls.Add(txtInput);
         this.Controls.Add(btnOk);
         this.Controls.Add(btnCancel);

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 /// </summary>
 public class EditForm : Form
 {
-	Label lblTest;
+	Label lblCaption;
 	TextBox txtInput;
 	Button btnOk;
 	Button btnCancel;
@@ -25,7 +25,7 @@ public class EditForm : Form
 		this.Size = new System.Drawing.Size(640, 480);
 		this.StartPosition = FormStartPosition.CenterScreen;
 
-		lblTest = new Label() { Text = "説明:", Location = new System.Drawing.Point(20, 20), AutoSize = true };
+		lblCaption = new Label() { Text = "説明:", Location = new System.Drawing.Point(20, 20), AutoSize = true };
 		txtInput = new TextBox() { Location = new System.Drawing.Point(20, 50), Size = new System.Drawing.Size(600, 300),  Multiline = true, ScrollBars = ScrollBars.Vertical };
 
 		btnOk = new Button() { Text = "OK", Location = new System.Drawing.Point(380, 370), Size = new System.Drawing.Size(100, 40) };
@@ -36,7 +36,7 @@ public class EditForm : Form
 		btnCancel = new Button() { Text = "閉じる", Location = new System.Drawing.Point(500, 370), Size = new System.Drawing.Size(100, 40) };
 		btnCancel.Click += BtnCancel_Click;
 
-		this.Controls.Add(lblTest);
+		this.Controls.Add(lblCaption);
 		this.Controls.Add(txtInput);
 		this.Controls.Add(btnOk);
 		this.Controls.Add(btnCancel);
@@ -177,7 +177,7 @@ public class EditForm : Form
 /// </summary>
 public class VoiceAdjust : Form
 {
-	Label lblTest;
+	Label lblPrompt;
 	TextBox txtInput;
 	Button btnOk;
 	Button btnCancel;
@@ -186,7 +186,7 @@ public class VoiceAdjust : Form
 		this.Text = "音量変更";
 		this.Size = new System.Drawing.Size(350, 200);
 		this.StartPosition = FormStartPosition.CenterScreen;
-		lblTest = new Label() { Text = "ボリューム変更:５０で半分、１００で元の音量、２００で２倍", Location = new System.Drawing.Point(20, 20), AutoSize = true };
+		lblPrompt = new Label() { Text = "ボリューム変更:５０で半分、１００で元の音量、２００で２倍", Location = new System.Drawing.Point(20, 20), AutoSize = true };
 		txtInput = new TextBox() { Location = new System.Drawing.Point(80, 18), Width = 200 };
 		// This default of 100 means that pressing the run button without editing the value asks
 		// the tool for the original level.
@@ -197,7 +197,7 @@ public class VoiceAdjust : Form
 		btnCancel = new Button() { Text = "キャンセル", Location = new System.Drawing.Point(200, 60), Size = new System.Drawing.Size(80, 30) };
 		btnCancel.Click += BtnCancel_Click;
 
-		this.Controls.Add(lblTest);
+		this.Controls.Add(lblPrompt);
 		this.Controls.Add(txtInput);
 		this.Controls.Add(btnOk);
 		this.Controls.Add(btnCancel);
