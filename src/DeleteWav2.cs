@@ -51,10 +51,9 @@ public class DeleteWav1 : Form {
         });
 
         string arg = QuoteArg(this.txtInput.Text);
-        string[] sList = SetData.SelectList;
         // Each file is awaited in turn, so the cutter runs one file at a time; an empty SelectList
         // skips straight to closing.
-        foreach (string s in sList) {
+        foreach (string s in SetData.SelectList) {
             await Task.Run(() => {
                 Execute.process(@"""" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools", "headCut.exe") + @"""", @"""" + s + @""" " + arg, 0, 1);
             });
@@ -108,8 +107,7 @@ public class DeleteWav2 : Form {
         });
 
         string arg = QuoteArg(this.txtInput.Text);
-        string[] sList = SetData.SelectList;
-        foreach (string s in sList) {
+        foreach (string s in SetData.SelectList) {
             await Task.Run(() => {
                 Execute.process(@"""" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools", "tailCut.exe") + @"""", @"""" + s + @""" " + arg, 0, 1);
             });
