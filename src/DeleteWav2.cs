@@ -53,9 +53,9 @@ public class DeleteWav1 : Form {
         string arg = QuoteArg(this.txtInput.Text);
         // Each file is awaited in turn, so the cutter runs one file at a time; an empty SelectList
         // skips straight to closing.
-        foreach (string s in SetData.SelectList) {
+        foreach (string filePath in SetData.SelectList) {
             await Task.Run(() => {
-                Execute.process(@"""" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools", "headCut.exe") + @"""", @"""" + s + @""" " + arg, 0, 1);
+                Execute.process(@"""" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools", "headCut.exe") + @"""", @"""" + filePath + @""" " + arg, 0, 1);
             });
         }
         // The dialog closes only after every cut has been awaited.
@@ -107,9 +107,9 @@ public class DeleteWav2 : Form {
         });
 
         string arg = QuoteArg(this.txtInput.Text);
-        foreach (string s in SetData.SelectList) {
+        foreach (string filePath in SetData.SelectList) {
             await Task.Run(() => {
-                Execute.process(@"""" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools", "tailCut.exe") + @"""", @"""" + s + @""" " + arg, 0, 1);
+                Execute.process(@"""" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools", "tailCut.exe") + @"""", @"""" + filePath + @""" " + arg, 0, 1);
             });
         }
         this.Close();

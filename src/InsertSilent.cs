@@ -96,12 +96,12 @@ public class InsertSilent : Form
 		});
 
 		// Files are processed one at a time because each Task.Run is awaited before the next.
-		foreach (string s in SetData.SelectList)
+		foreach (string filePath in SetData.SelectList)
 		{
 			await Task.Run(() =>
 			{
 				// Quotes are stripped from both boxes so each value stays one quoted argument.
-				Execute.process(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools", "insertSilent.exe"), "\"" + s + "\" \"" + this.textBox1.Text.Replace("\"", "") + "\" \"" + this.textBox2.Text.Replace("\"", "") + "\"", 0, 1);
+				Execute.process(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools", "insertSilent.exe"), "\"" + filePath + "\" \"" + this.textBox1.Text.Replace("\"", "") + "\" \"" + this.textBox2.Text.Replace("\"", "") + "\"", 0, 1);
 			});
 		}
 
