@@ -80,13 +80,12 @@ public class SpeedForm : Form
 
         foreach (string targetFile in targetFiles)
         {
-            string path = targetFile;
 
             // Files are converted one after another; each await finishes before the next starts.
             await Task.Run(() =>
             {
                 Execute.process(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools", "speedChanger.exe"),
-                    $"\"{path}\" {value}", 0, 1);
+                    $"\"{targetFile}\" {value}", 0, 1);
             });
         }
 
@@ -169,12 +168,11 @@ public class PitchForm : Form
 
         foreach (string targetFile in targetFiles)
         {
-            string path = targetFile;
 
             await Task.Run(() =>
             {
                 Execute.process(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools", "pitchChanger.exe"),
-                    $"\"{path}\" {value}", 0, 1);
+                    $"\"{targetFile}\" {value}", 0, 1);
             });
         }
 
