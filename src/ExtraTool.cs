@@ -338,13 +338,13 @@ public class ChorusForm : Form
         }
         else
         {
-            string ig = inputGainBox.Text.Trim();
-            string og = outputGainBox.Text.Trim();
+            string inputGain = inputGainBox.Text.Trim();
+            string outputGain = outputGainBox.Text.Trim();
             string delay = delayBox.Text.Trim();
             string decay = decayBox.Text.Trim();
             // The delay and decay boxes accept "|"-separated lists, passed through unchanged; e.g.
             // "100|300|600" with "0.3|0.25|0.2" gives three echo taps, one decay per delay.
-            filter = $"aecho={ig}:{og}:{delay}:{decay}";
+            filter = $"aecho={inputGain}:{outputGain}:{delay}:{decay}";
         }
 
         // Double quotes are stripped because the filter is wrapped in quotes on the ffmpeg command
