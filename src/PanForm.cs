@@ -114,11 +114,11 @@ public class PanForm : Form
 					RunFFmpeg(ffmpegPath, tmpArgs);
 
 					// パン処理（pan=stereo|c0=x|c1=1-x）
-					float c0 = (100 - panValue) / 100f;
-					float c1 = panValue / 100f;
+					float leftGain = (100 - panValue) / 100f;
+					float rightGain = panValue / 100f;
 
 					// 小数点はカルチャによらず "." で書く（"," はフィルタの区切りになる）
-					string panArgs = FormattableString.Invariant($"-y -i \"{tempWav}\" -af \"pan=stereo|c0={c0}*c0|c1={c1}*c1\" \"{wavFile}\"");
+					string panArgs = FormattableString.Invariant($"-y -i \"{tempWav}\" -af \"pan=stereo|c0={leftGain}*c0|c1={rightGain}*c1\" \"{wavFile}\"");
 					RunFFmpeg(ffmpegPath, panArgs);
 
 					if (File.Exists(tempWav)) File.Delete(tempWav);
