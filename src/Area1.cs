@@ -29,7 +29,7 @@ class Area1 : Form
     /// </summary>
     int y = 20;
     string[] iniList = new string[20];
-    int[] cnt = new int[20];
+    int[] controlIndex = new int[20];
     private IniFile ini;
     private bool userClosingFlag = true;
 
@@ -202,7 +202,7 @@ class Area1 : Form
     private void listbox()
     {
         string[] list = iniList[cc].Split(';');
-        cnt[cc] = cl;
+        controlIndex[cc] = cl;
 
         // Label date
 
@@ -277,7 +277,7 @@ class Area1 : Form
     private void textbox()
     {
         string[] list = iniList[cc].Split(';');
-        cnt[cc] = ct;
+        controlIndex[cc] = ct;
 
         // Label
 
@@ -303,7 +303,7 @@ class Area1 : Form
     private void textboxs()
     {
         string[] list = iniList[cc].Split(';');
-        cnt[cc] = cts;
+        controlIndex[cc] = cts;
 
         // Label
 
@@ -330,7 +330,7 @@ class Area1 : Form
     private void checkbox()
     {
         string[] list = iniList[cc].Split(';');
-        cnt[cc] = cx;
+        controlIndex[cc] = cx;
 
         // Checkbox
 
@@ -462,9 +462,9 @@ class Area1 : Form
             }
             if (list[0] == "text")
             {
-                // cnt[cc] maps entry number cc to its slot in the matching control array (tb, lb
+                // controlIndex[cc] maps entry number cc to its slot in the matching control array (tb, lb
                 // or cb).
-                string text = tb[cnt[cc]].Text;
+                string text = tb[controlIndex[cc]].Text;
                 if (text != "")
                 {
                     // Keyword history for this field: an empty text is not recorded. Existing
@@ -473,7 +473,7 @@ class Area1 : Form
                     int found = 0;
                     for (int i = 0; i < 10; i++)
                     {
-                        string keyword = ini["history" + (cnt[cc] + 1), (i + 1).ToString()];
+                        string keyword = ini["history" + (controlIndex[cc] + 1), (i + 1).ToString()];
                         if (keyword == "")
                         {
                             break;
@@ -498,7 +498,7 @@ class Area1 : Form
                             {
                                 break;
                             }
-                            ini["history" + (cnt[cc] + 1), (i + 1).ToString()] = keywords[i];
+                            ini["history" + (controlIndex[cc] + 1), (i + 1).ToString()] = keywords[i];
                         }
                     }
                 }
@@ -516,7 +516,7 @@ class Area1 : Form
             }
             if (list[0] == "select" || list[0] == "radio")
             {
-                int ind = lb[cnt[cc]].SelectedIndex;
+                int ind = lb[controlIndex[cc]].SelectedIndex;
                 string[] items = list[4].Split(',');
                 // items[ind] must exist, so the listbox items must map one to one onto the comma
                 // list. The part before ':' is the value sent, the part after is what is shown.
@@ -525,7 +525,7 @@ class Area1 : Form
             }
             if (list[0] == "checkbox")
             {
-                if (cb[cnt[cc]].Checked)
+                if (cb[controlIndex[cc]].Checked)
                 {
                     param = param + list[2] + '1';
                 }

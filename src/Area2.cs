@@ -29,7 +29,7 @@ class Area2 : Form
 	/// Maps an entry number in iniList to its index in the control array for that entry's kind, so
 	/// conclude can find the control again.
 	/// </summary>
-	private int[]		cnt = new int[20];
+	private int[]		controlIndex = new int[20];
 	private int		cc;
 	private int		ct;
 	private int		cts;
@@ -257,7 +257,7 @@ class Area2 : Form
 		// list. The item list is a comma list of "value:display" pairs.
 		string[] sp = iniList[cc].Split(new char[] {';'});
 
-		cnt[cc] = cl;
+		controlIndex[cc] = cl;
 
 		ll[cl] = new Label();
 		ll[cl].Location = new Point(20, y);
@@ -325,7 +325,7 @@ class Area2 : Form
 	{
 		string[] sp = iniList[cc].Split(new char[] {';'});
 
-		cnt[cc] = ct;
+		controlIndex[cc] = ct;
 
 		tl[ct] = new Label();
 		tl[ct].Location = new Point(20, y);
@@ -348,7 +348,7 @@ class Area2 : Form
 	{
 		string[] sp = iniList[cc].Split(new char[] {';'});
 
-		cnt[cc] = cts;
+		controlIndex[cc] = cts;
 
 		tls[cts] = new Label();
 		tls[cts].Location = new Point(20, y);
@@ -372,7 +372,7 @@ class Area2 : Form
 	{
 		string[] sp = iniList[cc].Split(new char[] {';'});
 
-		cnt[cc] = cx;
+		controlIndex[cc] = cx;
 
 		cb[cx] = new CheckBox();
 		cb[cx].Location = new Point(200, y);
@@ -470,7 +470,7 @@ class Area2 : Form
 			if (sp[0] == "text")
 			{
 				// ／＼textの場合／＼-------------------------------------
-				string text = tb[cnt[cc]].Text;
+				string text = tb[controlIndex[cc]].Text;
 
 				if (text != "")
 				{
@@ -483,7 +483,7 @@ class Area2 : Form
 					int found = 0;
 					for (int i = 0; i < 10; i++)
 					{
-						string keyword = ini["history" + (cnt[cc]+1), (i + 1).ToString()];
+						string keyword = ini["history" + (controlIndex[cc]+1), (i + 1).ToString()];
 
 						if (keyword == "") { break; }
 						if(keyword == text) { found = 1; }
@@ -502,7 +502,7 @@ class Area2 : Form
 						for (int i = 0; i < keywords.Length; i++)
 						{
 							if (i == 10) { break; }
-							ini["history" + (cnt[cc]+1), (i + 1).ToString()] = keywords[i];
+							ini["history" + (controlIndex[cc]+1), (i + 1).ToString()] = keywords[i];
 						}
 					}
 				}
@@ -514,7 +514,7 @@ class Area2 : Form
 			}
 			if (sp[0] == "select" || sp[0] == "radio")
 			{
-				int i = lb[cnt[cc]].SelectedIndex;
+				int i = lb[controlIndex[cc]].SelectedIndex;
 				string[] items = sp[4].Split(new char[]{','});
 				// The value before ':' is sent, not the displayed text.
 				string[] pair = items[i].Split(new char[] {':'});
@@ -522,7 +522,7 @@ class Area2 : Form
 			}
 			if (sp[0] == "checkbox")
 			{
-				if (cb[cnt[cc]].Checked) { param += sp[2] + "1"; }
+				if (cb[controlIndex[cc]].Checked) { param += sp[2] + "1"; }
 				else                     { param += sp[2] + "0"; }
 			}
 			if (sp[0] == "blank")

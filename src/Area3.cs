@@ -34,7 +34,7 @@ class Area3 : Form
     int y = 20;
 
     string[] iniList = new string[20];
-    int[] cnt = new int[20];
+    int[] controlIndex = new int[20];
 
     public Area3(Area2 _a2)
     {
@@ -264,9 +264,9 @@ class Area3 : Form
         // ':'.
         string[] lista = iniList[cc].Split(';');
 
-        // cnt maps the entry number to this control's index within its own array, so conclude()
+        // controlIndex maps the entry number to this control's index within its own array, so conclude()
         // can find the control again.
-        cnt[cc] = cl;
+        controlIndex[cc] = cl;
 
         //-----------------
         ll[cl] = new Label();
@@ -346,7 +346,7 @@ class Area3 : Form
     void textbox()
     {
         string[] lista = iniList[cc].Split(';');
-        cnt[cc] = ct;
+        controlIndex[cc] = ct;
 
         //-----------------
         tl[ct] = new Label();
@@ -374,7 +374,7 @@ class Area3 : Form
     void textboxs()
     {
         string[] lista = iniList[cc].Split(';');
-        cnt[cc] = cts;
+        controlIndex[cc] = cts;
 
         //-----------------
         tls[cts] = new Label();
@@ -402,7 +402,7 @@ class Area3 : Form
     void checkbox()
     {
         string[] lista = iniList[cc].Split(';');
-        cnt[cc] = cx;
+        controlIndex[cc] = cx;
 
         //-----------------
         cb[cx] = new CheckBox();
@@ -538,7 +538,7 @@ class Area3 : Form
 
             if (lista[0] == "text")
             {
-                string keyword = tb[cnt[cc]].Text;
+                string keyword = tb[controlIndex[cc]].Text;
 
                 //-----------------
                 if (keyword != "")
@@ -551,7 +551,7 @@ class Area3 : Form
                     int found = 0;
                     for (int i = 0; i < 10; i++)
                     {
-                        string stored = this.ini["history" + (cnt[cc] + 1), (i + 1).ToString()];
+                        string stored = this.ini["history" + (controlIndex[cc] + 1), (i + 1).ToString()];
                         if (stored == "")
                             break;
 
@@ -573,7 +573,7 @@ class Area3 : Form
                             if (i == 10)
                                 break;
 
-                            this.ini["history" + (cnt[cc] + 1), (i + 1).ToString()] = lines[i];
+                            this.ini["history" + (controlIndex[cc] + 1), (i + 1).ToString()] = lines[i];
                         }
                     }
                 }
@@ -591,7 +591,7 @@ class Area3 : Form
 
             if (lista[0] == "select" || lista[0] == "radio")
             {
-                int n = lb[cnt[cc]].SelectedIndex;
+                int n = lb[controlIndex[cc]].SelectedIndex;
                 string[] values = lista[4].Split(',');
                 // Sends the value part of the selected "value:label" pair, not the shown label.
                 string[] items = values[n].Split(':');
@@ -600,7 +600,7 @@ class Area3 : Form
 
             if (lista[0] == "checkbox")
             {
-                if (cb[cnt[cc]].Checked)
+                if (cb[controlIndex[cc]].Checked)
                     param += lista[2] + "1";
                 else
                     param += lista[2] + "0";
