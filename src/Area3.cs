@@ -14,7 +14,7 @@ class Area3 : Form
     Button btn1, btn2;
     int cc, ct, cts, cl, cx;
 
-    int areaSw;
+    int copyOnly;
 
     IniFile ini;
     bool userClosingFlag = true;
@@ -74,11 +74,11 @@ class Area3 : Form
         //-----------------
         if (e.Control && e.Shift && e.KeyCode == Keys.Enter)
         {
-            // With areaSw set to 1, conclude() only builds the query for the clipboard and does
+            // With copyOnly set to 1, conclude() only builds the query for the clipboard and does
             // not leave the form. All three modifier+Enter combinations do the same thing.
-            areaSw = 1;
+            copyOnly = 1;
             conclude();
-            areaSw = 0;
+            copyOnly = 0;
             Clipboard.SetText(SetData.Param);
             e.Handled = true;
             return;
@@ -87,9 +87,9 @@ class Area3 : Form
         //-----------------
         if (e.Shift && e.KeyCode == Keys.Enter)
         {
-            areaSw = 1;
+            copyOnly = 1;
             conclude();
-            areaSw = 0;
+            copyOnly = 0;
             Clipboard.SetText(SetData.Param);
             e.Handled = true;
             return;
@@ -98,9 +98,9 @@ class Area3 : Form
         //-----------------
         if (e.Control && e.KeyCode == Keys.Enter)
         {
-            areaSw = 1;
+            copyOnly = 1;
             conclude();
-            areaSw = 0;
+            copyOnly = 0;
             Clipboard.SetText(SetData.Param);
             e.Handled = true;
             return;
@@ -618,7 +618,7 @@ class Area3 : Form
         SetData.Param = SetData.Param1 + SetData.Param2 + SetData.Param3;
 
         //-----------------
-        if (areaSw == 1)
+        if (copyOnly == 1)
             return;
 
         // Only a submit value of "search" leaves the form. Otherwise the form stays open after the
