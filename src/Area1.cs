@@ -54,9 +54,9 @@ class Area1 : Form
         // Form event
 
         KeyPreview = true;
-        this.KeyDown += new KeyEventHandler(FormClick);
+        this.KeyDown += new KeyEventHandler(FormKeyDown);
     }
-    void FormClick(object sender, KeyEventArgs e)
+    void FormKeyDown(object sender, KeyEventArgs e)
     {
         if (e.KeyCode == Keys.Escape)
         {
@@ -597,7 +597,7 @@ class Area1History : Form
         Controls.AddRange(new Control[] { ll, lv });
         add();
         KeyPreview = true;
-        this.KeyDown += new KeyEventHandler(FormClick);
+        this.KeyDown += new KeyEventHandler(FormKeyDown);
     }
     /// <summary>
     /// Loads up to 10 history keywords for field SetData.Num, stopping at the first blank. Items[0]
@@ -630,7 +630,7 @@ class Area1History : Form
         lv.Items[0].Focused = true;
         lv.Focus();
     }
-    void FormClick(object sender, KeyEventArgs e)
+    void FormKeyDown(object sender, KeyEventArgs e)
     {
         if (e.KeyCode == Keys.Escape)
         {

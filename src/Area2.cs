@@ -64,7 +64,7 @@ class Area2 : Form
 		btn2.Click += new EventHandler(btn2Click);
 
 		KeyPreview = true;
-		KeyDown += new KeyEventHandler(FormClick);
+		KeyDown += new KeyEventHandler(FormKeyDown);
 	}
 
 	//-------------------------------------------------
@@ -72,7 +72,7 @@ class Area2 : Form
 	//-------------------------------------------------
 
 	// key click
-	private void FormClick(object sender, KeyEventArgs e)
+	private void FormKeyDown(object sender, KeyEventArgs e)
 	{
 
 		// 前画面に戻る 

@@ -49,7 +49,7 @@ class Area2History : Form
 		add();
 
 		KeyPreview = true;
-		KeyDown += new KeyEventHandler(FormClick);
+		KeyDown += new KeyEventHandler(FormKeyDown);
 	}
 	private void add()
 	{
@@ -80,7 +80,7 @@ class Area2History : Form
 	//-------------------------------------------------
 	// form上で発生したイベントごとの処理
 	//-------------------------------------------------
-	private void FormClick(object sender, KeyEventArgs e)
+	private void FormKeyDown(object sender, KeyEventArgs e)
 	{
 		// 前画面に戻る
 		if (e.KeyCode == Keys.Escape)

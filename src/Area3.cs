@@ -58,11 +58,11 @@ class Area3 : Form
         btn2.Click += new System.EventHandler(btn2Click);
 
         KeyPreview = true;
-        this.KeyDown += new System.Windows.Forms.KeyEventHandler(FormClick);
+        this.KeyDown += new System.Windows.Forms.KeyEventHandler(FormKeyDown);
     }
 
     //-----------------
-    void FormClick(object sender, KeyEventArgs e)
+    void FormKeyDown(object sender, KeyEventArgs e)
     {
         //-----------------
         if (e.KeyCode == Keys.Escape)
@@ -669,7 +669,7 @@ class Area3History : Form
         add();
 
         KeyPreview = true;
-        this.KeyDown += new System.Windows.Forms.KeyEventHandler(FormClick);
+        this.KeyDown += new System.Windows.Forms.KeyEventHandler(FormKeyDown);
     }
 
     //-----------------
@@ -706,7 +706,7 @@ class Area3History : Form
     }
 
     //-----------------
-    void FormClick(object sender, KeyEventArgs e)
+    void FormKeyDown(object sender, KeyEventArgs e)
     {
         //-----------------
         if (e.KeyCode == Keys.Escape)
@@ -869,7 +869,7 @@ class Result1 : Form
 
         //-----------------
         KeyPreview = true;
-        this.KeyDown += new System.Windows.Forms.KeyEventHandler(FormClick);
+        this.KeyDown += new System.Windows.Forms.KeyEventHandler(FormKeyDown);
     }
 
     //-----------------
@@ -963,7 +963,7 @@ class Result1 : Form
     }
 
     //-----------------
-    void FormClick(object sender, KeyEventArgs e)
+    void FormKeyDown(object sender, KeyEventArgs e)
     {
         //-----------------
         if (e.KeyCode == Keys.Escape)

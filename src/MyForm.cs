@@ -55,7 +55,7 @@ class MyForm : Form
 		bt2.Click += new EventHandler( bt2Event );
 		KeyPreview = true;
 
-		KeyDown += FormClick;
+		KeyDown += FormKeyDown;
 	}
 
 	void add()
@@ -73,7 +73,7 @@ class MyForm : Form
 		}
 	}
 
-	void FormClick(object sender, KeyEventArgs e)
+	void FormKeyDown(object sender, KeyEventArgs e)
 	{
 //Escape-------------------------------------------
 		if(e.KeyCode == Keys.Escape) {

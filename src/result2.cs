@@ -51,7 +51,7 @@ class Result2 : Form
 		//イベント----------------------------------------
 		KeyPreview = true;
 
-		KeyDown += FormClick;
+		KeyDown += FormKeyDown;
 	}
 	
 	void add()
@@ -133,7 +133,7 @@ class Result2 : Form
 		lv.Focus();
 	}
 	
-	void FormClick(object sender, KeyEventArgs e) 
+	void FormKeyDown(object sender, KeyEventArgs e) 
  	{
 //Escape-------------------------------------------
   		if(e.KeyCode == Keys.Escape) {      //Escape

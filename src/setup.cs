@@ -85,7 +85,7 @@ class Setup : Form
 		bt3.Click += new EventHandler( bt3Event );
 		KeyPreview = true;
 
-		KeyDown += FormClick;
+		KeyDown += FormKeyDown;
 	}
 	
 	void add()
@@ -131,7 +131,7 @@ class Setup : Form
 		lb.Refresh();
 	}
 	
-	void FormClick(object sender, KeyEventArgs e) 
+	void FormKeyDown(object sender, KeyEventArgs e) 
  	{
 //Escape-------------------------------------------
   		if(e.KeyCode == Keys.Escape) {      //Escape

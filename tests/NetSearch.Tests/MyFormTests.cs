@@ -41,7 +41,7 @@ namespace NetSearch.Tests
                 else if (seen != null || DateTime.Now > limit)
                 {
                     timer.Stop();
-                    typeof(MyForm).GetMethod("FormClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                    typeof(MyForm).GetMethod("FormKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
                         .Invoke(form, new object[] { form, new KeyEventArgs(Keys.Escape) });
                 }
             };
@@ -54,7 +54,7 @@ namespace NetSearch.Tests
                 var settings = form.Controls.OfType<Button>().First(b => b.Text == "設定");
                 form.ActiveControl = settings;
                 settings.PerformClick();
-                typeof(MyForm).GetMethod("FormClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                typeof(MyForm).GetMethod("FormKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(form, new object[] { form, new KeyEventArgs(Keys.Return) });
             };
             Application.Run(form);

@@ -76,7 +76,7 @@ namespace NetSearch.Tests
 
         static T F<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         static void Call(object o, string name, params object[] args) => o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
-        static void Key(Form f, Keys k) => Call(f, "FormClick", f, new KeyEventArgs(k));
+        static void Key(Form f, Keys k) => Call(f, "FormKeyDown", f, new KeyEventArgs(k));
         static void Click(Form f) => Call(f, f is Setup ? "bt2Event" : "btn1Click", null, EventArgs.Empty);
         static T Shown<T>() where T : Form => Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible && !f.IsDisposed);
         static void Pick(ListView lv, int i) { foreach (ListViewItem it in lv.Items) it.Selected = it.Index == i; }
